@@ -82,6 +82,7 @@ namespace Sense.Algorithm.Comm
         {
             msg = "";
             bool forResult = false;
+            BLL.IsHost = isHost;
             try
             {
 
@@ -198,7 +199,7 @@ namespace Sense.Algorithm.Comm
                 instance.CfgInfo.products.Clear();
                 foreach (var productIDNow in productIDs)
                 {
-                    string path = baseDirectory+ productIDNow+"\\";
+                    string path = baseDirectory+ productIDNow+"/";
                     
                     ProductInfo mProduct = null;
                     if (File.Exists(baseDirectory + "/" + productIDNow + "/product.xml"))
@@ -499,7 +500,7 @@ namespace Sense.Algorithm.Comm
                         #region 1-读取料型Product.xml，获取料型基础配置
 
                         bool productLocalSuc = false;
-                        string folderPath = baseDirectory + ledType_id + "\\";
+                        string folderPath = baseDirectory + ledType_id + "/";
                         // In host mode nothing is created or written locally. product.xml is then
                         // read from AlgorithmConfig/<materialID>/, so that file must already exist
                         // there or XmlDeserialize is given a missing path.
@@ -511,7 +512,7 @@ namespace Sense.Algorithm.Comm
                         {
                             // The host path uses the platform materialID instead of the numeric
                             // id, so the two modes keep files in different trees.
-                            folderPath = Path.Combine(baseDirectory, "AlgorithmConfig", materialID) + "\\";
+                            folderPath = Path.Combine(baseDirectory, "AlgorithmConfig", materialID) + "/";
                         }
                         AppLog.Info("主机模式：" + isHost + ",path:" + folderPath);
                         var productConfig = PlatformSocketHandler.GetBlobConfigByName(PlatformSocketClient.Instance, materialID, "product.xml", "");
@@ -1018,7 +1019,7 @@ namespace Sense.Algorithm.Comm
             // without a null check.
             ProductInfo mProduct = instance.CfgInfo.GetProduct(ledType_id);
 
-            string folderPath = baseDirectory + "\\"+ ledType_id + "\\";
+            string folderPath = baseDirectory + "/"+ ledType_id + "/";
             string filePath = folderPath + "product.xml";
             FileInfo fileInfo = new FileInfo(filePath);
             fileLastTime.Add(filePath, fileInfo.LastWriteTime);
@@ -1028,7 +1029,7 @@ namespace Sense.Algorithm.Comm
             foreach (PositionInfo position in mProduct.Positions)
             {
                 string posDir = "Pos" + position.id;
-                folderPath = baseDirectory + mProduct.id +"\\"+ posDir + "\\";
+                folderPath = baseDirectory + mProduct.id +"/"+ posDir + "/";
                 if (!Directory.Exists(folderPath))
                 {
                     continue;
@@ -1138,7 +1139,7 @@ namespace Sense.Algorithm.Comm
                         // missing local product folder skips the rest of this product.
                         if (ledTypeId != null)
                         {
-                            string folderPath = baseDirectory + mProduct.id + "\\";
+                            string folderPath = baseDirectory + mProduct.id + "/";
                             if (!Directory.Exists(folderPath))
                             {
 
@@ -1159,7 +1160,7 @@ namespace Sense.Algorithm.Comm
                             foreach (PositionInfo position in mProduct.Positions)
                             {
                                 string posDir = "Pos" + position.id;
-                                folderPath = baseDirectory + mProduct.id + "\\" + posDir + "/";
+                                folderPath = baseDirectory + mProduct.id + "/" + posDir + "/";
                                 if (!Directory.Exists(folderPath))
                                 {
                                     continue;

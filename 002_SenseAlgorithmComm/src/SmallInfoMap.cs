@@ -1,6 +1,5 @@
 using HalconDotNet;
 using Sense.Client.Proto;
-using SenseNative;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -909,7 +908,7 @@ namespace Sense.Algorithm.Comm
                                                 {
                                                     HRegion areaRegion = AreaRegion.SelectObj(m + 1);
                                                     ImgProcUtil.GetRect2Point(areaRegion, out HTuple Rows, out HTuple Cols);
-                                                    DefectInfo Info = new RegionDetectResult()
+                                                    RegionDetectResult Info = new RegionDetectResult()
                                                     {
                                                         Enabled = true,
                                                         NeedAI = true,
@@ -1588,7 +1587,7 @@ namespace Sense.Algorithm.Comm
                     // every defect found.
                     small.defectID = defect.defectID;
                     small.defectData = defectData;
-                    small.DefectLst.Add(defect.defectID);
+                    small.DefectIDs.Add(defect.defectID);
                     small.ChannelResult[chIndex] = 1;
                     int levelID = 1000;
                     DefectClass defectClass = CurrProduct.GetDefectByID(defect.defectID);

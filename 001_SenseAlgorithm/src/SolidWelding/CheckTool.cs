@@ -72,7 +72,7 @@ namespace Sense.Algorithm.SolidWelding
                 {
                     // Wraps the pinned buffer as 3-channel BGR with no copy. The Mat arguments are
                     // rows then columns, so width and height reach it in swapped order.
-                    Mat matsrc = new Mat(image_width, image_height, MatType.CV_8UC3, ptr1, 0);
+                    Mat matsrc = Mat.FromPixelData(image_width, image_height, MatType.CV_8UC3, ptr1, 0);
                     hImgDraw.GenImageInterleaved(matsrc.Data, "bgr", image_width, image_height, -1, "byte", image_width, image_height, 0, 0, -1, 0);
                     matsrc.Dispose();
                 }
@@ -227,7 +227,7 @@ namespace Sense.Algorithm.SolidWelding
                 {
                     // Builds the Mat as height by height; the HALCON call that follows takes its
                     // own width and height.
-                    Mat matsrc = new Mat(image_height, image_height, MatType.CV_8UC3, ptr1, 0);
+                    Mat matsrc = Mat.FromPixelData(image_height, image_height, MatType.CV_8UC3, ptr1, 0);
                     hImgDraw.GenImageInterleaved(matsrc.Data, "bgr", image_width, image_height, -1, "byte", image_width, image_height, 0, 0, -1, 0);
                     matsrc.Dispose();
                 }
