@@ -193,8 +193,7 @@ namespace Sense.Algorithm.SolidWelding
 
         /// <summary>
         /// The laser-point check. Setting up the model with init is required first, otherwise the
-        /// check fails at once. Exceptions are logged without clearing result, so an exception can
-        /// still leave result true.
+        /// check fails at once. An exception is logged and fails the check.
         /// </summary>
         public bool CheckLaserPoint(byte[] image_byte, int channels, int image_width, int image_height, out List<double> dis)
         {
@@ -385,6 +384,7 @@ namespace Sense.Algorithm.SolidWelding
             }
             catch (Exception e)
             {
+                result = false;
                 AppLog.Info(e.ToString());
             }
             finally
