@@ -40,8 +40,9 @@ namespace SenseAlgorithm.Tests
         }
 
         // Marks on the 60 px grid around the anchor base (300, 300): centred on a node, or 25 px
-        // from one (15 px from the edge of its radius-10 test circle).
-        private static readonly (int R, int C)[] Marks = { (240, 265), (240, 540), (525, 220), (540, 540) };
+        // from one (15 px from the edge of its radius-10 test circle). They keep 160 px from the
+        // standard's edge, so the holes the erosion by 50 widens stay closed and are filled.
+        private static readonly (int R, int C)[] Marks = { (300, 325), (300, 480), (465, 280), (495, 500) };
 
         private static HImage Image(byte[] data, int width, int height)
         {
@@ -71,8 +72,8 @@ namespace SenseAlgorithm.Tests
                 model.ReadShapeModel(path);
             }
             finally { File.Delete(path); }
-            var anchors = new HRegion();
-            anchors.GenCircle(new HTuple(300.0, 300.0, 300.0 + step), new HTuple(300.0, 300.0 + step, diagonal ? 300.0 + 2 * step : 300.0), new HTuple(5.0));
+            HRegion Disc(double row, double col) { var d = new HRegion(); d.GenCircle(row, col, 3); return d; }
+            var anchors = Disc(300, 300).ConcatObj(Disc(300, 300 + step)).ConcatObj(Disc(300 + step, diagonal ? 300 + 2 * step : 300));
             var tool = new CheckTool();
             Assert.True(tool.init(model, anchors.Union1(), 100, 100));
             return tool;
@@ -116,11 +117,11 @@ namespace SenseAlgorithm.Tests
             Assert.Empty(dis);
         }
 
-        // A grid of 10 px steps reaches only 50 px around the base: the far marks lie past 200 px.
+        // A grid of 5 px steps reaches only 25 px around the base: the far marks lie past 200 px.
         // With three marks nothing is matched. Diagonal anchors leave no base anchor, and the
         // exception fails the check.
         [Theory]
-        [InlineData(20, 4, false, 4)]
+        [InlineData(10, 4, false, 4)]
         [InlineData(120, 3, false, 0)]
         [InlineData(120, 4, true, 0)]
         public void CheckLaserPointFails(int step, int marks, bool diagonal, int distances)
