@@ -215,7 +215,7 @@ namespace Sense.Algorithm.PCB
                     foreach (var small in rowInfo.Value.SmallInfos)
                     {
                         //判断row col 和说有选中的圆的距离，小于30，就说明为正确气泡
-                        selectedRegions.DistancePr(small.Row, small.Column, out double distance, out double _);
+                        selectedRegions.Union1().DistancePr(small.Row, small.Column, out double distance, out double _);
                         // A sorted point farther than 50 pixels from every selected circle is
                         // treated as a filled-in gap. It is left out of both the tuples and the
                         // output list.
