@@ -139,8 +139,8 @@ namespace Sense.Algorithm.SolidWelding
             return result;
         }
         /// <summary>
-        /// Always returns false, including when it starts a thread. Restarting is only possible
-        /// after Stop has reset _threadRun.
+        /// Returns true when it starts the thread, false when one is already there. Restarting is
+        /// only possible after Stop has reset _threadRun.
         /// </summary>
         public bool Start()
         {
@@ -158,6 +158,7 @@ namespace Sense.Algorithm.SolidWelding
                     _threadRun.Name = TName;
                 }
                 _threadRun.Start();
+                result = true;
             }
 
             return result;
