@@ -1583,7 +1583,7 @@ namespace Sense.Algorithm.Comm
                     defectData.defectID = algorithm_index;
                     defectData.regionID = k + 1;
                     defectData.imgchannel = defect.imgchannel;
-                    // The last defect found overwrites defectID and defectData. DefectLst keeps
+                    // The last defect found overwrites defectID and defectData. DefectIDs keeps
                     // every defect found.
                     small.defectID = defect.defectID;
                     small.defectData = defectData;
