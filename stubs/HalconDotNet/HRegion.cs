@@ -55,7 +55,7 @@ namespace HalconDotNet
 
         public HRegion ConcatObj(HRegion objects2) => new HRegion(Items.Concat(objects2.Items));
 
-        public HRegion Connection() => Of(Regions().SelectMany(RegionOps.Components));
+        public HRegion Connection() => Of(Regions().SelectMany(r => RegionOps.Components(r)));
 
         public HRegion Difference(HRegion sub)
         {
@@ -405,9 +405,10 @@ namespace HalconDotNet
 
         // ---- components, holes ----
 
-        /// <summary>The 8-connected components, in the order of their first pixel.</summary>
-        public static List<RegionData> Components(RegionData r)
+        /// <summary>The 8-connected (or 4-connected) components, in the order of their first pixel.</summary>
+        public static List<RegionData> Components(RegionData r, bool eight = true)
         {
+            int m = eight ? 1 : 0;
             var runs = r.Runs;
             int n = runs.Length;
             var parent = new int[n];
@@ -428,8 +429,8 @@ namespace HalconDotNet
                     int j = prevStart;
                     for (int i = i0; i < i1; i++)
                     {
-                        while (j < prevEnd && runs[j].C1 < runs[i].C0 - 1) j++;
-                        for (int k = j; k < prevEnd && runs[k].C0 <= runs[i].C1 + 1; k++)
+                        while (j < prevEnd && runs[j].C1 < runs[i].C0 - m) j++;
+                        for (int k = j; k < prevEnd && runs[k].C0 <= runs[i].C1 + m; k++)
                         {
                             int a = Find(i), b = Find(k);
                             if (a != b) parent[Math.Max(a, b)] = Math.Min(a, b);
@@ -484,31 +485,6 @@ namespace HalconDotNet
         }
 
         public static RegionData FillUp(RegionData r) => r.Union(Holes(r));
-
-        /// <summary>Number of holes: the 4-connected background components not touching the outside.</summary>
-        private static int CountHoles(RegionData holes)
-        {
-            // 4-connected components of the hole pixels
-            var runs = holes.Runs;
-            int n = runs.Length;
-            var parent = new int[n];
-            for (int i = 0; i < n; i++) parent[i] = i;
-            int Find(int x)
-            {
-                while (parent[x] != x) { parent[x] = parent[parent[x]]; x = parent[x]; }
-                return x;
-            }
-            for (int i = 0; i < n; i++)
-                for (int k = i + 1; k < n && runs[k].Row <= runs[i].Row + 1; k++)
-                    if (runs[k].Row == runs[i].Row + 1 && runs[k].C0 <= runs[i].C1 && runs[i].C0 <= runs[k].C1)
-                    {
-                        int a = Find(i), b = Find(k);
-                        if (a != b) parent[a] = b;
-                    }
-            int count = 0;
-            for (int i = 0; i < n; i++) if (Find(i) == i) count++;
-            return count;
-        }
 
         // ---- generators ----
 
@@ -909,7 +885,7 @@ namespace HalconDotNet
         {
             long area = r.Area;
             if (name == "area") return (int)area;
-            if (name == "holes_num") return r.IsEmpty ? 0 : CountHoles(Holes(r));
+            if (name == "holes_num") return r.IsEmpty ? 0 : Components(Holes(r), false).Count;
             if (name == "area_holes") return (int)Holes(r).Area;
             if (area == 0) return 0.0;
             var (r0, c0, r1, c1) = r.BBox();
