@@ -1107,8 +1107,8 @@ namespace Sense.Algorithm.Comm
                         foreach (PositionInfo position in mProduct.Positions)
                         {
                             var respPositionConfig = PlatformSocketHandler.GetConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "Pos" + position.id);
-                            // The fetched parameters are changed only in this local list; no call
-                            // here sends them back.
+                            // The fetched parameters are changed in this list, which is then sent
+                            // back to the platform.
                             if (respPositionConfig.IsSuccess && respPositionConfig.Datas.Count > 0)
                             {
                                 var modifyDatas = respPositionConfig.Datas;
@@ -1127,6 +1127,7 @@ namespace Sense.Algorithm.Comm
                                 var mDistanceY = modifyDatas.FirstOrDefault(t => t.ParamName == "dist_two_leds_h");
                                 if (mDistanceY != null) mDistanceY.ParamValue = position.DistanceY.ToString();
 
+                                PlatformSocketHandler.AddOrUpdateConfigurationByObjValue(PlatformSocketClient.Instance, materialID, "Pos" + position.id, modifyDatas);
 
                             }
                         }

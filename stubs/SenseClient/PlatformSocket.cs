@@ -2,6 +2,7 @@
 // small replacement keeps the platform's data in a folder on this machine: the folder named by
 // the environment variable SENSE_PLATFORM_DIR, else platform/ under the program's base directory.
 //   config/<objValue>.csv (key "") and config/<objValue>/<key>.csv   lines ParamName,ParamValue
+//     (AddOrUpdateConfigurationByObjValue writes config/<objValue>/<key>.csv)
 //   materials.csv                                                    lines MaterialId,MaterialName
 //   materials/<MaterialId>/params.csv                                lines ParamName,ParamValue
 //   materials/<MaterialId>/blobs/[<key>/]<name>                      blob files
@@ -122,6 +123,30 @@ namespace Sense.Socket.AOIClient
                 ? Path.Combine("config", objValue + ".csv")
                 : Path.Combine("config", objValue, key + ".csv");
             return ReadParams(relative);
+        }
+
+        /// <summary>
+        /// Writes the parameters to config/&lt;objValue&gt;/&lt;key&gt;.csv, one line ParamName,ParamValue
+        /// each, in place of what it held. Answers the written parameters.
+        /// </summary>
+        public static Response<ConfigurationBuf> AddOrUpdateConfigurationByObjValue(PlatformSocketClient client, string objValue, string key, List<ConfigurationBuf> datas)
+        {
+            Response<ConfigurationBuf> resp = new Response<ConfigurationBuf>();
+            string folder = Path.Combine(Root, "config", objValue);
+            if (!Directory.Exists(folder))
+            {
+                resp.ErrorMsg = "material not found on the platform: " + objValue;
+                return resp;
+            }
+            List<string> lines = new List<string>();
+            foreach (ConfigurationBuf data in datas)
+            {
+                lines.Add(data.ParamName + "," + data.ParamValue);
+            }
+            File.WriteAllLines(Path.Combine(folder, key + ".csv"), lines);
+            resp.Datas.AddRange(datas);
+            resp.IsSuccess = true;
+            return resp;
         }
 
         public static Response<MaterialTypeBuf> GetAllMaterial(PlatformSocketClient client)

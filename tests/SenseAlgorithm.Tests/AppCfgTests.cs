@@ -144,6 +144,7 @@ namespace SenseAlgorithm.Tests
             ProductInfo product = new ProductInfo();
             product.Positions.Add(new PositionInfo { id = 1 });
             Platform(9003, "M9003", product);
+            string posCsv = Put("config/M9003/Pos1.csv", "img_size,(130,480)\ndist_two_leds_w,10\n");
             string pos = Path.Combine(ProductDir(9003), "Pos1");
             Assert.True(AppCfg.Instance.ReadCfg(out string msg));
             Directory.CreateDirectory(pos);
@@ -154,6 +155,7 @@ namespace SenseAlgorithm.Tests
             AppCfg.Instance.InitFileTime();
             File.WriteAllText(Path.Combine(pos, "a.shm"), "changed");
             AppCfg.Cfg.CurrProduct.GetPos(1).DistanceX = 42;
+            AppCfg.Cfg.CurrProduct.GetPos(1).WaferWidth = 640;
 
             Assert.True(AppCfg.Instance.SaveCfg(commit: true));
 
@@ -162,6 +164,10 @@ namespace SenseAlgorithm.Tests
             Assert.False(File.Exists(Path.Combine(blobs, "Pos1", "b.tif")));
             ProductInfo pushed = APSerializer.XmlDeserialize<ProductInfo>(Path.Combine(blobs, "product.xml"));
             Assert.Equal(42, pushed.GetPos(1).DistanceX);
+            Assert.Equal(new[] { "img_size,(640,480)", "dist_two_leds_w,42" }, File.ReadAllLines(posCsv));
+            Assert.True(AppCfg.Instance.ReadCfg(out msg));
+            Assert.Equal(42, AppCfg.Cfg.CurrProduct.GetPos(1).DistanceX);
+            Assert.Equal(640, AppCfg.Cfg.CurrProduct.GetPos(1).WaferWidth);
         }
 
         [Fact]
