@@ -61,11 +61,11 @@ namespace SenseAlgorithm.Tests
             return img;
         }
 
-        /// <summary>Bright shapes (shape(dr, dc) around each centre) on a dark ground.</summary>
+        /// <summary>Bright shapes (shape(dr, dc) around each centre) on a dark ground; a pixel's grey value is the share of its 4x4 samples inside a shape, so turned edges stay true.</summary>
         private static HImage Draw(int width, int height, IEnumerable<(double R, double C, Func<double, double, bool> Shape)> items)
         {
             var list = items.ToList();
-            return Gray(width, height, (r, c) => list.Any(s => s.Shape(r - s.R, c - s.C)) ? 200 : 20);
+            return Gray(width, height, (r, c) => 20 + 180 * Enumerable.Range(0, 16).Count(k => list.Any(s => s.Shape(r - 0.375 + k / 4 * 0.25 - s.R, c - 0.375 + k % 4 * 0.25 - s.C))) / 16);
         }
 
         private static readonly Func<double, double, bool> Dot = (dr, dc) => dr * dr + dc * dc <= 81;
@@ -205,11 +205,27 @@ namespace SenseAlgorithm.Tests
             Assert.Empty(Directory.GetFiles(pos3));
         }
 
+        private const double Turn = 0.1;
+
+        /// <summary>The live place of a template point: turned by Turn rad (counter-clockwise) about the anchor (40, 40), then moved by (4, 6).</summary>
+        private static (double R, double C) Live(double r, double c)
+            => (44 + (r - 40) * Math.Cos(Turn) - (c - 40) * Math.Sin(Turn), 46 + (r - 40) * Math.Sin(Turn) + (c - 40) * Math.Cos(Turn));
+
+        private static Func<double, double, bool> Turned(Func<double, double, bool> shape)
+            => (dr, dc) => shape(dr * Math.Cos(Turn) + dc * Math.Sin(Turn), dc * Math.Cos(Turn) - dr * Math.Sin(Turn));
+
+        /// <summary>Where the live image holds the reference mark (ly, lx): (0, 1) sits 3 rows down and 2 columns left of its place.</summary>
+        private static (double R, double C) Mark(int ly, int lx)
+        {
+            var (r, c) = Live(90 + 30 * ly, 60 + 30 * lx);
+            return (ly, lx) == (0, 1) ? (r + 3, c - 2) : (r, c);
+        }
+
         /// <summary>
         /// Writes the files GetCalibrationData reads and returns the live image: the anchor L at
         /// (40, 40) in the template, reference marks at (90 + 30 ly, 60 + 30 lx), ly 0..1, lx 0..2;
-        /// the live image is moved by (4, 6), the mark (0, 1) sits 3 rows down and 2 columns left of
-        /// its place and the mark (1, 2) is missing.
+        /// the live image is the template turned and moved (Live), with the marks at Mark and the
+        /// mark (1, 2) missing.
         /// </summary>
         private HImage WriteLaserFiles()
         {
@@ -225,7 +241,8 @@ namespace SenseAlgorithm.Tests
             File.WriteAllLines(Path.Combine(pos3, "Reference_Info_Test.csv"),
                 new[] { "reference points" }.Concat(
                     from ly in Enumerable.Range(0, 2) from lx in Enumerable.Range(0, 3) select $"A,{ly},{lx},{90 + 30 * ly},{60 + 30 * lx}"));
-            var marks = new List<(double, double, Func<double, double, bool>)> { (44, 46, Ell), (94, 66, Plus), (97, 94, Plus), (94, 126, Plus), (124, 66, Plus), (124, 96, Plus) };
+            var marks = new List<(double, double, Func<double, double, bool>)> { (44, 46, Turned(Ell)) };
+            foreach (var (ly, lx) in new[] { (0, 0), (0, 1), (0, 2), (1, 0), (1, 1) }) marks.Add((Mark(ly, lx).R, Mark(ly, lx).C, Turned(Plus)));
             return Draw(160, 150, marks);
         }
 
@@ -237,8 +254,6 @@ namespace SenseAlgorithm.Tests
 
             string json = LaserManager.Instance.GetCalibrationData(image, ProductID, null, "board-7", out var points);
 
-            // (label y, label x, found row, found column or the predicted place when not found)
-            var expected = new[] { (0, 0, 94.0, 66.0, true), (0, 1, 97, 94, true), (0, 2, 94, 126, true), (1, 0, 124, 66, true), (1, 1, 124, 96, true), (1, 2, 124, 126, false) };
             var result = JObject.Parse(json);
             Assert.Equal("board-7", (string)result["title"]);
             var list = (JArray)result["result_list"];
@@ -246,11 +261,14 @@ namespace SenseAlgorithm.Tests
             Assert.Equal(6, list.Count);
             for (int i = 0; i < 6; i++)
             {
-                var (ly, lx, row, col, found) = expected[i];
+                int ly = i / 3, lx = i % 3;
+                bool found = i != 5;
+                var (tr, tc) = Live(90 + 30 * ly, 60 + 30 * lx);
+                var (row, col) = found ? Mark(ly, lx) : (tr, tc);
                 var p = points[i];
                 Assert.Equal((ly, lx, found), (p.LabelY, p.LabelX, p.IsFound));
-                Assert.Equal(90 + 30 * ly + 4, p.TransRow, 0.3);
-                Assert.Equal(60 + 30 * lx + 6, p.TransColumn, 0.3);
+                Assert.Equal(tr, p.TransRow, 0.3);
+                Assert.Equal(tc, p.TransColumn, 0.3);
                 if (found)
                 {
                     Assert.Equal(row, p.MatchRow, 0.3);

@@ -399,7 +399,7 @@ namespace Sense.Algorithm.PCB
                 var image_reduced = imageLaser.ReduceDomain(region);
                 // The search allows a rotation of about ±22 degrees and returns at most one match.
                 // Only the first match anchors the layout.
-                image_reduced.FindShapeModel(shapeModel0, -0.39, 0.39, 0.5, 1,
+                image_reduced.FindShapeModel(shapeModel0, -0.39, 0.78, 0.5, 1,
                    0.5, "least_squares", 0, 0.9, out HTuple row1, out HTuple column1, out HTuple angle1, out HTuple score1);
 
                 // If the anchor template is not found, an empty string is returned and laserPoints
