@@ -427,8 +427,8 @@ namespace Sense.Algorithm.Comm
                         }
 
                         // Chip matching runs only when chip regions are loaded for every channel.
-                        // In that case MatchChipRows gains one list per enabled channel, so its
-                        // indexes shift when a channel is skipped.
+                        // In that case MatchChipRows gains one list per channel, so it is indexed
+                        // by channel.
                         if (hMulChipRegions != null && hMulChipRegions.Count == CurrProduct.GetPos((int)Pos).ChannelCount)
                         {
                             double currCMatchRow = 0;
@@ -436,13 +436,13 @@ namespace Sense.Algorithm.Comm
                             double currCMatchAngle = 0;
                             for (int m = 0; m < CurrProduct.GetPos((int)Pos).ChannelCount; m++)
                             {
+                                MatchChipRows.Add(new List<double>());
+                                MatchChipCols.Add(new List<double>());
+                                MatchChipAngles.Add(new List<double>());
                                 if (CurrProduct.GetPos((int)Pos).LightModelEnables[m] && CurrProduct.GetPos((int)Pos).MulChipRegions[m] != null && CurrProduct.GetPos((int)Pos).MulChipRegions[m].Count > 0)
                                 {
                                     HRegion _chipregion = new HRegion();
                                     _chipregion.GenEmptyRegion();
-                                    MatchChipRows.Add(new List<double>());
-                                    MatchChipCols.Add(new List<double>());
-                                    MatchChipAngles.Add(new List<double>());
                                     for (int j = 0; j < CurrProduct.GetPos((int)Pos).MulChipRegions[m].Count; j++)
                                     {
                                         ChipRegionInfo ChipRegion = CurrProduct.GetPos((int)Pos).MulChipRegions[m][j];
@@ -629,8 +629,8 @@ namespace Sense.Algorithm.Comm
                                                 double chipModelRow = 0;
                                                 double chipModelCol = 0;
                                                 double chipModelAngle = 0;
-                                                // MatchChipRows[i] only holds entries for channels
-                                                // that passed the chip-match guard. A row of exactly
+                                                // MatchChipRows[i] holds channel i's chip matches,
+                                                // none if it failed the guard. A row of exactly
                                                 // 0 is the marker for a failed or skipped chip
                                                 // match, and that case falls through to the
                                                 // whole-patch transform below.
@@ -872,8 +872,8 @@ namespace Sense.Algorithm.Comm
                                                     {
                                                         imgCheck = SpaceImgs[detectline.imgchannel - 1][(int)detectline.imgSpace - 1];
                                                     }
-                                                    IsFindDefect = _TDefect.FindLineDefect(imgCheck, detectline, MLPhandle.Clone(), hregionTransLst[detectline.imgchannel - 1], out DefectData data);
-                                                    AddDefectData(ref small, 5, new List<PreFlawInfo>(), hregionTransLst[detectline.imgchannel - 1], k, j, ++regionid, detectline, data);
+                                                    IsFindDefect = _TDefect.FindLineDefect(imgCheck, detectline, MLPhandle.Clone(), hregionTransLst[CurrProduct.GetPos((int)Pos).mul_model_channel ? detectline.modelChannel - 1 : 0], out DefectData data);
+                                                    AddDefectData(ref small, 5, new List<PreFlawInfo>(), hregionTransLst[CurrProduct.GetPos((int)Pos).mul_model_channel ? detectline.modelChannel - 1 : 0], k, j, ++regionid, detectline, data);
                                                     pfLines = data.preFlawInfos;
                                                 }
                                                 if (AppCfg.Cfg.showMode)
@@ -1015,18 +1015,17 @@ namespace Sense.Algorithm.Comm
                                                 {
                                                     codedata.TransRegion = hregionTransLst[offsetDetectInfo.modelChannel - 1].Clone();
                                                 }
-                                                // The offset result is read by imgchannel-1, but it
-                                                // was stored under the transLst index. The two agree
-                                                // only if imgchannel equals modelChannel.
-                                                if (!offsetDatas[region.offsetDefect.imgchannel - 1].bRet)
+                                                // The offset result is read at the slot of its model
+                                                // channel, where it was stored.
+                                                if (!offsetDatas[offsetDetectInfo.modelChannel - 1].bRet)
                                                 {
                                                     codedata.Found = true;
                                                     if (AppCfg.Cfg.showMode)
                                                     {
                                                         FlawInfo flawinfo = new FlawInfo();
-                                                        if (offsetDatas[region.offsetDefect.imgchannel - 1].chipMatched)
+                                                        if (offsetDatas[offsetDetectInfo.modelChannel - 1].chipMatched)
                                                         {
-                                                            flawinfo.desc = "芯片偏移 偏移距离：" + offsetDatas[region.offsetDefect.imgchannel - 1].Dist.ToString("f2") + "偏移角度：" + offsetDatas[region.offsetDefect.imgchannel - 1].Angle.ToString("f2");
+                                                            flawinfo.desc = "芯片偏移 偏移距离：" + offsetDatas[offsetDetectInfo.modelChannel - 1].Dist.ToString("f2") + "偏移角度：" + offsetDatas[offsetDetectInfo.modelChannel - 1].Angle.ToString("f2");
                                                         }
                                                         else
                                                         {
@@ -1046,7 +1045,7 @@ namespace Sense.Algorithm.Comm
                                                 // A failure caused by no chip match is reported
                                                 // under noMatchId with its class name. All other
                                                 // fields are copied from the offset settings.
-                                                if (!offsetDatas[region.offsetDefect.imgchannel - 1].bRet && !offsetDatas[region.offsetDefect.imgchannel - 1].chipMatched)
+                                                if (!offsetDatas[offsetDetectInfo.modelChannel - 1].bRet && !offsetDatas[offsetDetectInfo.modelChannel - 1].chipMatched)
                                                 {
                                                     defbase = new DefectBaseInfo()
                                                     {

@@ -97,16 +97,30 @@ namespace SenseAlgorithm.Tests
         /// <summary>
         /// The row: chips at (10, 8) and (8, 70) of a 120x60 image, a 3x3 black spot at image
         /// (30..32, 92..94) in the second; the rough positions are 1.5 pixels off the true ones
-        /// (29.5, 27.5) and (27.5, 89.5).
+        /// (29.5, 27.5) and (27.5, 89.5). With secondChannel, Pos1 has a channel 2 with the same
+        /// model, match and image, its light on and no regions, and secondChannel then edits the
+        /// settings.
         /// </summary>
-        private SmallInfoMap Row(bool withModels = true)
+        private SmallInfoMap Row(bool withModels = true, Action<PositionInfo, ParamFile> secondChannel = null)
         {
+            ProductInfo product = Product();
             ParamFile paramFile = new ParamFile();
             if (withModels) paramFile.Models[1] = new List<HShapeModel> { model };
             HRegion die = new HRegion();
             die.GenRectangle1(12, 12, 27, 27);
             paramFile.Regions[1] = new List<List<HRegion>> { new List<HRegion> { die, die.Clone() } };
-            SmallInfoMap map = new SmallInfoMap("1", "wafer_1", Product(), new List<List<DeformInfo>>(), paramFile, InspectPos.Pos1) { RowIndex = 1 };
+            if (secondChannel != null)
+            {
+                PositionInfo pos = product.Positions[0];
+                pos.ChannelCount = 2;
+                pos.LightModelEnables.Add(true);
+                pos.FineMatchs.Add(pos.FineMatchs[0]);
+                pos.MulRegions.Add(new List<RegionInfo>());
+                paramFile.Models[1].Add(model);
+                paramFile.Regions[1].Add(new List<HRegion>());
+                secondChannel(pos, paramFile);
+            }
+            SmallInfoMap map = new SmallInfoMap("1", "wafer_1", product, new List<List<DeformInfo>>(), paramFile, InspectPos.Pos1) { RowIndex = 1 };
             map.Imgs.Add(Image(120, 60, px =>
             {
                 Chip(px, 120, 10, 8);
@@ -114,6 +128,7 @@ namespace SenseAlgorithm.Tests
                 for (int r = 30; r < 33; r++)
                     for (int c = 92; c < 95; c++) px[r * 120 + c] = 30;
             }));
+            if (secondChannel != null) map.Imgs.Add(map.Imgs[0]);
             map.SmallInfos.Add(new SmallInfo { Row = 31, Column = 26, Score = 0.9 });
             map.SmallInfos.Add(new SmallInfo { Row = 26, Column = 91, Score = 0.9 });
             return map;
@@ -175,6 +190,47 @@ namespace SenseAlgorithm.Tests
             Assert.False(map.ProcDone);
             Assert.Contains("小料队列信息错误", err.ToString());
             Assert.All(map.SmallInfos, s => Assert.Empty(s.ChannelResult));
+            map.Dispose();
+        }
+
+        /// <summary>
+        /// Checks whose settings name channel 2: the defects of the clean and the spotted patch.
+        /// chip: chip regions on channel 2 only; region 2 is placed by its chip there (its AI
+        /// check on channel 2 has it placed on channel 2). offset: region 1's offset check (image
+        /// channel 2, model channel 1, no chip match) reports noMatchId 9 on both patches. wire:
+        /// region 1's wire check (image channel 2, model channel 1; on a grey image it finds
+        /// nothing) leaves the patch's later checks running: the spot in region 2 is reported.
+        /// </summary>
+        [Theory]
+        [InlineData("chip", new int[0], new[] { 5, 2 })]
+        [InlineData("offset", new[] { 9 }, new[] { 5, 9, 2 })]
+        [InlineData("wire", new int[0], new[] { 5, 2 })]
+        public void ChecksReadTheChannelSlotsOfTheirSettings(string check, int[] clean, int[] ng)
+        {
+            if (check == "wire") File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "linedefect", "wire.gmc"), Id + "/Pos1/color.gmc");
+            SmallInfoMap map = Row(secondChannel: (pos, paramFile) =>
+            {
+                RegionInfo first = pos.MulRegions[0][0], second = pos.MulRegions[0][1];
+                if (check == "chip")
+                {
+                    pos.mul_model_channel = true;
+                    (pos.ModelRows, pos.ModelCols, pos.ModelAngles) = ([19.5, 19.5], [19.5, 19.5], [0, 0]);
+                    pos.ChipCount = 1;
+                    pos.ChipMatchs = [null, pos.FineMatchs[0]];
+                    pos.MulChipRegions = [[], [new ChipRegionInfo { ModelRow = 19.5, ModelCol = 19.5 }]];
+                    paramFile.ChipRegions[1] = [[], [new HRegion(0, 0, 39, 39)]];
+                    paramFile.ChipModels[1] = [[], [model]];
+                    (second.ChipMacth, second.ChipMatchIndex, second.HeiDianDefect.modelChannel) = (true, 1, 2);
+                    second.AiDefect = new AiDetectInfo { enabled = true, modelChannel = 2 };
+                }
+                else if (check == "offset")
+                    first.offsetDefect = new OffsetDetectInfo { enabled = true, imgchannel = 2, noMatchId = 9 };
+                else
+                    first.LinesDefect = new LinesDetectInfo { enabled = true, imgchannel = 2 };
+            });
+            map.ProcSmall();
+            Assert.Equal(clean, map.SmallInfos[0].DefectIDs);
+            Assert.Equal(ng, map.SmallInfos[1].DefectIDs);
             map.Dispose();
         }
 
