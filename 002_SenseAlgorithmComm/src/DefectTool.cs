@@ -1000,9 +1000,9 @@ namespace Sense.Algorithm.Comm
                     }
                     row1 = row2;
                     col1 = col2;
-                    // Once checkNumber misses in a row are reached, flag stays false for the rest
-                    // of the loop. checkNumber <= 0 makes the check fail on the first step.
-                    if (wrongTimes >= defect.checkNumber)
+                    // Once more than checkNumber misses in a row are counted, flag stays false for
+                    // the rest of the loop.
+                    if (wrongTimes > defect.checkNumber)
                         flag = false;
                 }
                 MeasureTotalRegion = MeasureTotalRegion.Union1();
@@ -4532,6 +4532,67 @@ namespace Sense.Algorithm.Comm
 
                             result = true;
                         }
+                    }
+                }
+                
+                else if (defect.MeaType == MeaShapeType.圆心距)
+                {
+                    // 两个区域内各拟合一个圆，测量两圆心的距离
+                    if (Num == 2)
+                    {
+                        double[] CenterRow = new double[2], CenterCol = new double[2];
+                        HRegion Circles = new HRegion();
+                        Circles.GenEmptyRegion();
+                        for (int i = 0; i < 2; i++)
+                        {
+                            HImage ReducedImage = image.ReduceDomain(ConnectedRegions.SelectObj(i + 1));
+                            HRegion ThresholdImage = ReducedImage.Threshold(defect.ThreDown, defect.ThreUp);
+                            ThresholdImage = ThresholdImage.ClosingCircle(3.5).OpeningCircle(3.5);
+                            ThresholdImage = ThresholdImage.Connection();
+                            ThresholdImage = ThresholdImage.SelectShapeStd("max_area", 70);
+                            // 获取轮廓后使用geotukey方式拟合圆
+                            HXLDCont ContourImage = ThresholdImage.GenContourRegionXld("border");
+                            ContourImage.FitCircleContourXld("geotukey", -1, 0, 0, 3, 2,
+                              out HTuple Row, out HTuple Column, out HTuple Radius, out HTuple StartPhi, out HTuple EndPhi, out HTuple PointOrder);
+                            CenterRow[i] = Row;
+                            CenterCol[i] = Column;
+                            Circles = Circles.Union2(ThresholdImage);
+                        }
+
+                        if (AppCfg.Cfg.showMode)
+                        {
+                            PreFlawInfo preflawInfo = new PreFlawInfo();
+                            preflawInfo.desc = "静态";
+                            preflawInfo.hRegion = Circles.Clone();
+                            preflawInfo.CalFeatures();
+                            preflawInfo.imgChannel = defect.imgchannel;
+                            defectData.preFlawInfos.Add(preflawInfo);
+                        }
+
+                        defectData.PixelValue = Math.Round(Math.Sqrt(Math.Pow(CenterRow[0] - CenterRow[1], 2) + Math.Pow(CenterCol[0] - CenterCol[1], 2)), 2);
+                        defectData.RealValue = defectData.PixelValue * defect.SizeKValue + defect.SizeBValue;
+
+                        if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp)
+                        {
+                            defectData.Found = true;
+                            if (AppCfg.Cfg.showMode)
+                            {
+                                FlawInfo flawInfo = new FlawInfo();
+                                flawInfo.desc = "圆心距";
+                                flawInfo.hRegion = Circles.Clone();
+                                flawInfo.CalFeatures();
+                                flawInfo.imgChannel = defect.imgchannel;
+                                defectData.flawInfos.Add(flawInfo);
+                            }
+                        }
+
+                        defectData.meaData.PixelValue = defectData.PixelValue;
+                        defectData.meaData.RealValue = defectData.RealValue;
+                        defectData.meaData.Row = Circles.Row - 20;
+                        defectData.meaData.Col = Circles.Column - 20;
+                        defectData.meaData.hObjects.Add(Circles.Clone());
+
+                        result = true;
                     }
                 }
             }

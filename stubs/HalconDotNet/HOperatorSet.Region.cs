@@ -96,11 +96,13 @@ namespace HalconDotNet
             column2 = HTuple.FromI(boxes.Select(b => b.Item4));
         }
 
+        /// <summary>One rectangle per tuple element; single values are broadcast.</summary>
         public static void GenRectangle1(out HObject rectangle, HTuple row1, HTuple column1, HTuple row2, HTuple column2)
         {
-            var r = new HRegion();
-            r.GenRectangle1(row1.D, column1.D, row2.D, column2.D);
-            rectangle = r;
+            var a = new[] { row1.ToDArr(), column1.ToDArr(), row2.ToDArr(), column2.ToDArr() };
+            int n = a.Any(x => x.Length == 0) ? 0 : a.Max(x => x.Length);
+            rectangle = HRegion.Of(Enumerable.Range(0, n).Select(i =>
+                RegionOps.Rect1(RegionOps.At(a[0], i), RegionOps.At(a[1], i), RegionOps.At(a[2], i), RegionOps.At(a[3], i))));
         }
 
         public static void Difference(HObject region, HObject sub, out HObject regionDifference)

@@ -123,15 +123,13 @@ namespace SenseAlgorithm.Tests
         [InlineData(MeaShapeType.矩形长, 61, true)]
         [InlineData(MeaShapeType.矩形宽, 21, false)]
         [InlineData(MeaShapeType.直线角度, -30, true)]
-        [InlineData(MeaShapeType.圆心距, 0, false)]
         public void OtherShapeTypesMeasureTheirValue(MeaShapeType type, double expected, bool found)
         {
             // 矩形长/宽: a bright bar of cols 70..130 and rows 90..110 (61 x 21 px) in one region,
             // measured within a pixel. 直线角度: a horizontal edge (bright above row 60) in a
             // first region and, below it, an edge falling at 30 degrees to the right (bright above
             // it) in a second, turned region; the angle from the first line to the second is -30
-            // degrees. 圆心距 has no branch in the first commit: it measures nothing. The real
-            // range 15..40 (k 1, b 0) holds only 矩形宽's value.
+            // degrees. The real range 15..40 (k 1, b 0) holds only 矩形宽's value.
             HImage image;
             HRegion region;
             double s = Math.Sin(Math.PI / 6), co = Math.Cos(Math.PI / 6);
@@ -160,6 +158,26 @@ namespace SenseAlgorithm.Tests
             Assert.Equal(found, data.Found);
         }
 
+        [Theory]
+        [InlineData(0.50, 0.60, true)]
+        [InlineData(0.75, 0.85, false)]
+        public void CircleCentreDistanceIsMeasuredBetweenTwoRegions(double down, double up, bool found)
+        {
+            // Two discs of radius 20 at (100, 60) and (100, 140), 80 px apart, each in its own
+            // region; 0.01 mm a pixel gives 0.8.
+            HImage image = Gray(200, 200, (r, c) => (r - 100) * (r - 100) + Math.Min((c - 60) * (c - 60), (c - 140) * (c - 140)) <= 400);
+            var info = new MeasureInfo
+            {
+                MeaType = MeaShapeType.圆心距, ThreDown = 128, ThreUp = 255,
+                SizeKValue = 0.01, SizeBValue = 0, RealSizeDown = down, RealSizeUp = up
+            };
+
+            Assert.True(tool.FindMeasureDefect(AtModel(), info, new HRegion(70, 30, 130, 90).Union2(new HRegion(70, 110, 130, 170)), image, out DefectData data));
+            Assert.InRange(data.PixelValue, 79, 81);
+            Assert.Equal(data.PixelValue * 0.01, data.RealValue, 9);
+            Assert.Equal(found, data.Found);
+        }
+
         /// <summary>
         /// The bond-wire picture: a red weld disc of radius 20 at (100, 200) on a grey board and,
         /// if wired, a 7 px yellow wire from the weld down to row 350, near the side square that
@@ -185,6 +203,23 @@ namespace SenseAlgorithm.Tests
             Assert.True(missing.Found);
         }
 
+        [Fact]
+        public void LineDefectFindsAMissingWeld()
+        {
+            // No weld-coloured blob: nothing is shown, which the check reports as 红色芯片缺失.
+            var mlp = new HClassMlp();
+            mlp.ReadClassMlp(Path.Combine(AppContext.BaseDirectory, "data", "linedefect", "wire.gmc"));
+            AppCfg.Cfg.showMode = true;
+            try
+            {
+                Assert.True(tool.FindLineDefect(Rgb(320, 480, (r, c) => ((byte)60, (byte)60, (byte)60)),
+                    new LinesDetectInfo { enabled = true, imgchannel = 1 }, mlp, new HRegion(0, 0, 479, 319), out DefectData data));
+                Assert.True(data.Found);
+                Assert.Equal("红色芯片缺失", Assert.Single(data.flawInfos).desc);
+            }
+            finally { AppCfg.Cfg.showMode = false; }
+        }
+
         /// <summary>A bright wire of rows 47..53 along cols 10..190 of a 200 x 100 image, broken at cols 75..135 if asked.</summary>
         private static HImage Wire(bool broken) =>
             Gray(200, 100, (r, c) => r >= 47 && r <= 53 && c >= 10 && c <= 190 && !(broken && c >= 75 && c <= 135));
@@ -192,7 +227,7 @@ namespace SenseAlgorithm.Tests
         private static LinesDetectInfo Pseudo() => new LinesDetectInfo
         {
             enabled = true, imgchannel = 1, contrast = DefectContrast.亮瑕疵, thre = 40, openSize = 1.5,
-            minArea = 1000, maxArea = 2000, lineSegLength = 20, lineWidth = 8, checkNumber = 3
+            minArea = 1000, maxArea = 2000, lineSegLength = 20, lineWidth = 8
         };
 
         [Fact]
@@ -218,15 +253,19 @@ namespace SenseAlgorithm.Tests
             Assert.True(broken.Found);
         }
 
-        [Fact]
-        public void PsstSegLineDefectFindsConsecutiveMissingSegments()
+        [Theory]
+        [InlineData(false, 0, false)]
+        [InlineData(true, 3, false)]
+        [InlineData(true, 2, true)]
+        public void PsstSegLineDefectFindsMoreConsecutiveMissesThanCheckNumber(bool broken, int checkNumber, bool found)
         {
             // Measured every 20 px from (50, 10) to (50, 190): the gap misses the steps at cols
-            // 90, 110 and 130, three in a row, which checkNumber 3 does not allow.
-            Assert.True(tool.FindPsstSegLineDefect(Wire(false), Pseudo(), 50, 10, 50, 190, out DefectData clean));
-            Assert.False(clean.Found);
-            Assert.True(tool.FindPsstSegLineDefect(Wire(true), Pseudo(), 50, 10, 50, 190, out DefectData broken));
-            Assert.True(broken.Found);
+            // 90, 110 and 130, three in a row, which checkNumber 3 allows and 2 does not. The
+            // whole wire misses none, which checkNumber 0 (the default) allows.
+            var info = Pseudo();
+            info.checkNumber = checkNumber;
+            Assert.True(tool.FindPsstSegLineDefect(Wire(broken), info, 50, 10, 50, 190, out DefectData data));
+            Assert.Equal(found, data.Found);
         }
     }
 }
