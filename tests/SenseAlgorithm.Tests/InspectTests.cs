@@ -179,6 +179,26 @@ namespace SenseAlgorithm.Tests
         }
 
         [Fact]
+        public void MThreadStoppedInALongJobStartsNoSecondWorkerUntilItHasExited()
+        {
+            SmallInfoMap map = Row();
+            MThread worker = new MThread();
+            ManualResetEventSlim busy = new ManualResetEventSlim(), release = new ManualResetEventSlim();
+            Thread workerThread = null;
+            worker.SmallMapDone = smalls => { workerThread = Thread.CurrentThread; busy.Set(); release.Wait(); };
+            worker.Start();
+            worker.AddSmall(map);
+            Assert.True(busy.Wait(TimeSpan.FromSeconds(30)));
+            worker.Stop(20);
+            Assert.False(worker.Start());
+            release.Set();
+            Assert.True(workerThread.Join(TimeSpan.FromSeconds(5)));
+            Assert.True(worker.Start());
+            worker.Stop();
+            map.Dispose();
+        }
+
+        [Fact]
         public void ProcSmallWithoutModelsLogsAndLeavesProcDoneFalse()
         {
             SmallInfoMap map = Row(withModels: false);

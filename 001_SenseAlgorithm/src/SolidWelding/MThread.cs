@@ -139,13 +139,13 @@ namespace Sense.Algorithm.SolidWelding
             return result;
         }
         /// <summary>
-        /// Returns true when it starts the thread, false when one is already there. Restarting is
-        /// only possible after Stop has reset _threadRun.
+        /// Returns true when it starts the thread, false when one is still running. Restarting is
+        /// only possible after Stop, once the previous worker has exited.
         /// </summary>
         public bool Start()
         {
             bool result = false;
-            if (!_IsRuning && _threadRun == null)
+            if (!_IsRuning && (_threadRun == null || !_threadRun.IsAlive))
             {
                 _StopFlag = false;
                 ClearReq();
@@ -167,7 +167,8 @@ namespace Sense.Algorithm.SolidWelding
         /// <summary>
         /// Asks the worker to stop, then waits up to nWait ms, measured by TimeCount, for it to
         /// exit. On .NET 6, Thread.Abort throws PlatformNotSupportedException; the catch logs it
-        /// and finally still clears the state.
+        /// and the state is kept until the worker has left its job and exited, so a later Start
+        /// cannot start a second worker beside it.
         /// </summary>
         public void Stop(long nWait = 200)
         {
@@ -221,8 +222,11 @@ namespace Sense.Algorithm.SolidWelding
             }
             finally
             {
-                _threadRun = null;
-                _IsRuning = false;
+                if (_threadRun == null || !_threadRun.IsAlive)
+                {
+                    _threadRun = null;
+                    _IsRuning = false;
+                }
             }
         }
         /// <summary>
