@@ -207,9 +207,9 @@ namespace SenseAlgorithm.Tests
 
         private const double Turn = 0.1;
 
-        /// <summary>The live place of a template point: turned by Turn rad (counter-clockwise) about the anchor (40, 40), then moved by (4, 6).</summary>
+        /// <summary>The live place of a template point: turned by Turn rad (counter-clockwise) about the anchor (40, 50), then moved by (4, 6).</summary>
         private static (double R, double C) Live(double r, double c)
-            => (44 + (r - 40) * Math.Cos(Turn) - (c - 40) * Math.Sin(Turn), 46 + (r - 40) * Math.Sin(Turn) + (c - 40) * Math.Cos(Turn));
+            => (44 + (r - 40) * Math.Cos(Turn) - (c - 50) * Math.Sin(Turn), 56 + (r - 40) * Math.Sin(Turn) + (c - 50) * Math.Cos(Turn));
 
         private static Func<double, double, bool> Turned(Func<double, double, bool> shape)
             => (dr, dc) => shape(dr * Math.Cos(Turn) + dc * Math.Sin(Turn), dc * Math.Cos(Turn) - dr * Math.Sin(Turn));
@@ -223,7 +223,7 @@ namespace SenseAlgorithm.Tests
 
         /// <summary>
         /// Writes the files GetCalibrationData reads and returns the live image: the anchor L at
-        /// (40, 40) in the template, reference marks at (90 + 30 ly, 60 + 30 lx), ly 0..1, lx 0..2;
+        /// (40, 50) in the template, reference marks at (90 + 30 ly, 60 + 30 lx), ly 0..1, lx 0..2;
         /// the live image is the template turned and moved (Live), with the marks at Mark and the
         /// mark (1, 2) missing.
         /// </summary>
@@ -233,15 +233,14 @@ namespace SenseAlgorithm.Tests
             WriteTransformerTuples(pos3);
             WriteTuple(Path.Combine(pos3, "laser_calibration.tup"), [1, 0, 0, 0, 1, 0]);
             WriteModel(Path.Combine(pos3, "laser_mark.shm"), Ell, 21);
-            // Row and column of the anchor are equal: the file's first two fields are taken as
-            // (row, column) by the code, as (column, row) by their names.
-            File.WriteAllText(Path.Combine(pos3, "Template_Info.csv"), "40,40,0");
+            // The anchor's column, row and angle.
+            File.WriteAllText(Path.Combine(pos3, "Template_Info.csv"), "50,40,0");
             File.WriteAllLines(Path.Combine(pos3, "laser_3.tif"), Enumerable.Range(20, 50).Select(r => $"{r} 20 75"));
             WriteModel(Path.Combine(pos3, "laser_2.shm"), Plus, 15);
             File.WriteAllLines(Path.Combine(pos3, "Reference_Info_Test.csv"),
                 new[] { "reference points" }.Concat(
                     from ly in Enumerable.Range(0, 2) from lx in Enumerable.Range(0, 3) select $"A,{ly},{lx},{90 + 30 * ly},{60 + 30 * lx}"));
-            var marks = new List<(double, double, Func<double, double, bool>)> { (44, 46, Turned(Ell)) };
+            var marks = new List<(double, double, Func<double, double, bool>)> { (44, 56, Turned(Ell)) };
             foreach (var (ly, lx) in new[] { (0, 0), (0, 1), (0, 2), (1, 0), (1, 1) }) marks.Add((Mark(ly, lx).R, Mark(ly, lx).C, Turned(Plus)));
             return Draw(160, 150, marks);
         }

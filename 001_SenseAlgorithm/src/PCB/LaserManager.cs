@@ -434,7 +434,7 @@ namespace Sense.Algorithm.PCB
                 var matRigidInMat2D = new HHomMat2D();
 
                 //[1]将模板转化为正常坐标系
-                matRigidInMat2D.VectorAngleToRigid(col11, row11, angle, row1[0].D, column1[0].D, angle1[0].D);
+                matRigidInMat2D.VectorAngleToRigid(row11, col11, angle, row1[0].D, column1[0].D, angle1[0].D);
                 var regionSingle = new HRegion();
 
                 var allResultFind = new List<string[]>();
