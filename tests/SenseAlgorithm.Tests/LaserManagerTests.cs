@@ -211,8 +211,8 @@ namespace SenseAlgorithm.Tests
         private static (double R, double C) Live(double r, double c)
             => (44 + (r - 40) * Math.Cos(Turn) - (c - 50) * Math.Sin(Turn), 56 + (r - 40) * Math.Sin(Turn) + (c - 50) * Math.Cos(Turn));
 
-        private static Func<double, double, bool> Turned(Func<double, double, bool> shape)
-            => (dr, dc) => shape(dr * Math.Cos(Turn) + dc * Math.Sin(Turn), dc * Math.Cos(Turn) - dr * Math.Sin(Turn));
+        private static Func<double, double, bool> Turned(Func<double, double, bool> shape, double turn = Turn)
+            => (dr, dc) => shape(dr * Math.Cos(turn) + dc * Math.Sin(turn), dc * Math.Cos(turn) - dr * Math.Sin(turn));
 
         /// <summary>Where the live image holds the reference mark (ly, lx): (0, 1) sits 3 rows down and 2 columns left of its place.</summary>
         private static (double R, double C) Mark(int ly, int lx)
@@ -318,12 +318,13 @@ namespace SenseAlgorithm.Tests
         public void GetCalibrationDataCSP_MatchesEveryTemplateAndLabelsThePointsByLaserArea()
         {
             // Two areas of 2 x 2 chips side by side: squares in area 0 at columns 40, 70, pluses in
-            // area 1 at columns 130, 160, rows 40 and 70; the chip (70, 160) is missing and a square
-            // below the search rectangle is left out.
+            // area 1 at columns 130, 160, rows 40 and 70, all turned by 25 degrees within the search
+            // range -30..30; the chip (70, 160) is missing and a square below the search rectangle
+            // is left out.
             var config = new LaserConfigInfo
             {
                 Row1 = 15, Col1 = 15, Row2 = 100, Col2 = 190, DistanceX = 30, DistanceY = 30, OffsetX = 100, OffsetY = 200,
-                ChipMatch = new MatchInfo { angleStart = -5, angleEnd = 10, minScore = 70, overLap = 0.5, greediness = 0.9 },
+                ChipMatch = new MatchInfo { angleStart = -30, angleEnd = 30, minScore = 90, overLap = 0.5, greediness = 0.9 },
                 LaserAreas = [new LaserAreaInfo { ChipNumX = 2, ChipNumY = 2 }, new LaserAreaInfo { ChipNumX = 2, ChipNumY = 2, AreaIndexX = 1 }],
             };
             AppCfg.Cfg.products.Add(new ProductInfo { id = ProductID, LaserConfig = config });
@@ -331,7 +332,7 @@ namespace SenseAlgorithm.Tests
             WriteModel(Path.Combine(pos3, "Template_Plus.shm"), Plus, 15);
             WriteModel(Path.Combine(pos3, "laser_2.shm"), Plus, 15);
             var chips = new List<(double, double, Func<double, double, bool>)> { (40, 40, Square), (40, 70, Square), (70, 40, Square), (70, 70, Square), (40, 130, Plus), (40, 160, Plus), (70, 130, Plus), (130, 40, Square) };
-            var image = Draw(210, 150, chips);
+            var image = Draw(210, 150, chips.Select(ch => (ch.Item1, ch.Item2, Turned(ch.Item3, 25 * Math.PI / 180))));
             Directory.CreateDirectory(Path.Combine(machinePath, "Configurations"));
             File.WriteAllLines(Path.Combine(machinePath, "Configurations", "CSP_LaserCalibrationPoints.csv"),
                 ["0,0,0,0", "0,200,0,20", "100,0,10,0", "100,200,10,20"]);

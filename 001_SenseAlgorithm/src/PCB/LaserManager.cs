@@ -554,7 +554,7 @@ namespace Sense.Algorithm.PCB
                 var chipMatch = productInfo.LaserConfig.ChipMatch;
                 // The angles are configured in degrees and minScore in percent. Passing 0 matches
                 // returns every instance found.
-                image_reduced.FindShapeModels(modelList.ToArray(), new HTuple(chipMatch.angleStart).TupleRad(), new HTuple(chipMatch.angleEnd).TupleRad(),
+                image_reduced.FindShapeModels(modelList.ToArray(), new HTuple(chipMatch.angleStart).TupleRad(), new HTuple(chipMatch.angleEnd - chipMatch.angleStart).TupleRad(),
                     chipMatch.minScore / 100.0, 0, chipMatch.overLap, "least_squares", 0, chipMatch.greediness,
                     out HTuple hv_Row, out HTuple hv_Column, out HTuple hv_Angle, out HTuple hv_Score, out HTuple hv_Model);
 
