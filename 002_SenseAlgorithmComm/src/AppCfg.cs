@@ -204,7 +204,7 @@ namespace Sense.Algorithm.Comm
                     ProductInfo mProduct = null;
                     if (File.Exists(baseDirectory + "/" + productIDNow + "/product.xml"))
                     {
-                        mProduct = APSerializer.XmlDeserialize<ProductInfo>(productIDNow + "/product.xml");
+                        mProduct = APSerializer.XmlDeserialize<ProductInfo>(path + "product.xml");
                         mProduct.id = productIDNow;
                         mProduct.xmlName = path + "product.xml";
                     }
@@ -565,7 +565,7 @@ namespace Sense.Algorithm.Comm
                                             var vs = mProduct.GetDefectByID(defectClass.ID);
                                             // IDs new to the product are appended. Existing ones
                                             // get the template's name and colour, so local
-                                            // thresholds tied to that ID are kept.
+                                            // thresholds and the report ID tied to that ID are kept.
                                             if (vs == null)
                                             {
                                                 mProduct.NGClasses.Add(defectClass);
@@ -574,10 +574,6 @@ namespace Sense.Algorithm.Comm
                                             {
                                                 vs.DefectName = defectClass.DefectName;
                                                 vs.Color = defectClass.Color;
-                                                // defectClass was just created and ReportID is never
-                                                // set from the template, so this copies whatever the
-                                                // new DefectClass holds by default.
-                                                vs.ReportID = defectClass.ReportID;
                                             }
                                         }
 
@@ -1060,8 +1056,6 @@ namespace Sense.Algorithm.Comm
                 
                 foreach (ProductInfo mProduct in instance.CfgInfo.products)
                 {
-                    AppLog.Debug("序列化本地文件product.xmlName");
-                    APSerializer.XmlSerialize<ProductInfo>(mProduct, mProduct.xmlName);
                     foreach (PositionInfo position in mProduct.Positions)
                     {
                         foreach (List<RegionInfo> ri in position.MulRegions)
@@ -1079,6 +1073,8 @@ namespace Sense.Algorithm.Comm
                             }
                         }
                     }
+                    AppLog.Debug("序列化本地文件product.xmlName");
+                    APSerializer.XmlSerialize<ProductInfo>(mProduct, mProduct.xmlName);
 
                     //如果是当前设置的料型，勾选同步，则将配置同步到远程服务
                     if (mProduct.id == Cfg.setProductID & commit)

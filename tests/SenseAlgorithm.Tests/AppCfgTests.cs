@@ -109,7 +109,7 @@ namespace SenseAlgorithm.Tests
         {
             ProductInfo product = new ProductInfo();
             product.Positions.Add(new PositionInfo { id = 1 });
-            product.NGClasses.Add(new DefectClass { ID = 1, DefectName = "old", Color = "red" });
+            product.NGClasses.Add(new DefectClass { ID = 1, DefectName = "old", Color = "red", ReportID = 7 });
             product.NGClasses.Add(new DefectClass { ID = 2, DefectName = "gone" });
             Platform(9002, "M9002", product);
             Put("materials/M9002/ngtemplate.txt", "T9002\n");
@@ -128,6 +128,7 @@ namespace SenseAlgorithm.Tests
             Assert.Equal(new[] { 1, 5 }, current.NGClasses.Select(c => c.ID).ToArray());
             Assert.Equal("脏污", current.NGClasses[0].DefectName);
             Assert.Equal("#FF0000", current.NGClasses[0].Color);
+            Assert.Equal(7, current.NGClasses[0].ReportID);
             PositionInfo pos1 = current.GetPos(1);
             Assert.Equal(640, pos1.WaferWidth);
             Assert.Equal(480, pos1.WaferHeight);
