@@ -627,24 +627,6 @@ namespace Sense.Algorithm.Comm
                     defectData.Found = false;
                 }
 
-                if (hv_DistanceMin > 180 || hv_ContDist > 80 || (hv_ContDist > 45 && hv_RowDiff.TupleSelect(0) > 58))
-                {
-                    defectData.Found = true;
-                    if (AppCfg.Cfg.showMode)
-                    {
-                        FlawInfo flawInfo = new FlawInfo();
-                        flawInfo.desc = "焊线长度错误或距离错误";
-                        flawInfo.hRegion = ShowRegion;
-                        flawInfo.imgChannel = defect.imgchannel;
-                        defectData.flawInfos.Add(flawInfo);
-                        defectData.DefectRegion = ShowRegion.Union1();
-                    }
-                }
-                else
-                {
-                    defectData.Found = false;
-                }
-
                 //释放中间变量
                 ImageReducedOrigin.Dispose();
                 ImageR.Dispose();
@@ -1103,8 +1085,8 @@ namespace Sense.Algorithm.Comm
         /// <param name="imgSizeH"></param>
         public bool FindBlobDefect(DefectInfo defect, HRegion regionTrans, HRegion regionBase, HImage image, List<HImage> images, out DefectData defectData, List<HImage> spaceImages = null,double RowCenter = 0, double ColCenter = 0, int imgSizeW = 0, int imgSizeH = 0)
         {
-            // ret is never set to true. The method returns true only from the detection branches
-            // below and false otherwise, including after an exception.
+            // ret is set to true only after an exception, which is reported as a defect. The method
+            // also returns true from the detection branches below and false otherwise.
             bool ret = false;
             defectData = new DefectData();
             TimeCount t = new TimeCount();
@@ -1987,18 +1969,20 @@ namespace Sense.Algorithm.Comm
                                             break;
                                     }
                                 }
-                                // The space checks overwrite Flag. The first one that holds keeps
-                                // the region, and if none holds the result of the last evaluated
-                                // check decides. imageSpace is a 1-based index into spaceImages.
-                                for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
-                                {
-                                    if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
+                                // The space checks run only on a region the channel checks kept.
+                                // The first one that holds keeps the region, and if none holds the
+                                // result of the last evaluated check decides. imageSpace is a
+                                // 1-based index into spaceImages.
+                                if (Flag)
+                                    for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
                                     {
-                                        Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
-                                        if (Flag)
-                                            break;
+                                        if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
+                                        {
+                                            Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
+                                            if (Flag)
+                                                break;
+                                        }
                                     }
-                                }
                                 if (Flag)
                                 {
                                     fullResult = fullResult.TupleConcat(i);
@@ -2295,15 +2279,16 @@ namespace Sense.Algorithm.Comm
                                             break;
                                     }
                                 }
-                                for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
-                                {
-                                    if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
+                                if (Flag)
+                                    for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
                                     {
-                                        Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
-                                        if (Flag)
-                                            break;
+                                        if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
+                                        {
+                                            Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
+                                            if (Flag)
+                                                break;
+                                        }
                                     }
-                                }
                                 if (Flag)
                                 {
                                     fullResult = fullResult.TupleConcat(i);
@@ -2684,15 +2669,16 @@ namespace Sense.Algorithm.Comm
                                             break;
                                     }
                                 }
-                                for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
-                                {
-                                    if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
+                                if (Flag)
+                                    for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
                                     {
-                                        Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
-                                        if (Flag)
-                                            break;
+                                        if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
+                                        {
+                                            Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
+                                            if (Flag)
+                                                break;
+                                        }
                                     }
-                                }
                                 if (Flag)
                                 {
                                     fullResult = fullResult.TupleConcat(i);
@@ -3326,7 +3312,7 @@ namespace Sense.Algorithm.Comm
 
                 defectData.ProcTime = t.GetTime();
             }
-            catch (Exception ex) { AppLog.Error("FindBlobDefect Error:" + ex.ToString()); }
+            catch (Exception ex) { AppLog.Error("FindBlobDefect Error:" + ex.ToString()); defectData.Found = true; ret = true; }
 
             return ret;
         }
@@ -3668,7 +3654,7 @@ namespace Sense.Algorithm.Comm
         /// <param name="regionTrans">仿射变换后的检测范围</param>
         /// <param name="image">输入原始图</param>   
         /// <param name="defectData">缺陷结果数据</param>
-        /// <returns>是否存在Error</returns> 
+        /// <returns>是否完成测量</returns> 
         public bool FindMeasureDefect(TransInfo transData, MeasureInfo defect, HRegion regionTrans, HImage image, out DefectData defectData)
         {
             bool result = false;
@@ -3750,6 +3736,8 @@ namespace Sense.Algorithm.Comm
                         defectData.meaData.Row = ThresholdImage.Row - 20;
                         defectData.meaData.Col = ThresholdImage.Column - 20;
                         defectData.meaData.hObjects.Add(ThresholdImage.Clone());
+
+                        result = true;
                     }
                 }
                 
@@ -4242,6 +4230,8 @@ namespace Sense.Algorithm.Comm
                         defectData.meaData.Row = ThresholdImage.Row - 20;
                         defectData.meaData.Col = ThresholdImage.Column - 20;
                         defectData.meaData.hObjects.Add(ThresholdImage.Clone());
+
+                        result = true;
                     }
                 }
                 else if (defect.MeaType == MeaShapeType.矩形宽)
@@ -4291,6 +4281,8 @@ namespace Sense.Algorithm.Comm
                         defectData.meaData.Row = ThresholdImage.Row - 20;
                         defectData.meaData.Col = ThresholdImage.Column - 20;
                         defectData.meaData.hObjects.Add(ThresholdImage.Clone());
+
+                        result = true;
                     }
                 }
                 

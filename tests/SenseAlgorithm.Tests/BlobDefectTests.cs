@@ -185,6 +185,16 @@ namespace SenseAlgorithm.Tests
             Assert.False(Blob(defect, clean[0], clean).Found);
         }
 
+        /// <summary>An RGB check given only the grey space image fails, and the failure is reported as a defect.</summary>
+        [Fact]
+        public void Blob_FailedCheck_IsReportedAsDefect()
+        {
+            DefectInfo defect = Static();
+            defect.thresholdType = ThresholdType.颜色RGB;
+            Assert.True(new DefectTool().FindBlobDefect(defect, region, region, Grey(false), new List<HImage> { Grey(false) }, out DefectData data, new List<HImage> { Grey(false) }));
+            Assert.True(data.Found);
+        }
+
         [Fact]
         public void Blob_AreaReverse_ReportsWhenNoSpotPasses()
         {
