@@ -627,6 +627,24 @@ namespace Sense.Algorithm.Comm
                     defectData.Found = false;
                 }
 
+                if (hv_DistanceMin > 180 || hv_ContDist > 80 || (hv_ContDist > 45 && hv_RowDiff.TupleSelect(0) > 58))
+                {
+                    defectData.Found = true;
+                    if (AppCfg.Cfg.showMode)
+                    {
+                        FlawInfo flawInfo = new FlawInfo();
+                        flawInfo.desc = "焊线长度错误或距离错误";
+                        flawInfo.hRegion = ShowRegion;
+                        flawInfo.imgChannel = defect.imgchannel;
+                        defectData.flawInfos.Add(flawInfo);
+                        defectData.DefectRegion = ShowRegion.Union1();
+                    }
+                }
+                else
+                {
+                    defectData.Found = false;
+                }
+
                 //释放中间变量
                 ImageReducedOrigin.Dispose();
                 ImageR.Dispose();
