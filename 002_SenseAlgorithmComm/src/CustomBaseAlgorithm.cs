@@ -115,8 +115,8 @@ namespace Sense.Algorithm.Comm
 
         public override object? ConvertTo(ITypeDescriptorContext? context, System.Globalization.CultureInfo? culture, object? value, Type? destinationType)
         {
-            // Only string output for a DefectBaseInfo is handled. Other requests go to the base
-            // converter.
+            // String output for a DefectBaseInfo is handled, and a DefectBaseInfo asked for as a
+            // DefectBaseInfo is returned as it is. Other requests go to the base converter.
             if (destinationType == typeof(string) && value is DefectBaseInfo)
             {
                 DefectBaseInfo di = (DefectBaseInfo)value;
@@ -127,15 +127,20 @@ namespace Sense.Algorithm.Comm
                         "启用:" + di.enabled.ToString() + "," +
                         "缺陷类型:" + di.defectID.ToString() + "," +
                         "缺陷名称:" + di.defectClass + "," +
-                        "模板序号:" + di.modelChannel.ToString();
+                        "模板序号:" + di.modelChannel.ToString() + "," +
+                        "检测通道:" + di.imgchannel.ToString() + "," +
+                        "图片空间:" + di.imgSpace.ToString();
             }
+            if (destinationType == typeof(DefectBaseInfo) && value is DefectBaseInfo)
+                return value;
 
             return base.ConvertTo(context, culture, value, destinationType);
         }
 
         /// <summary>
-        /// Collects seven values by position, 0 to 6, from the text between each ':' and the
-        /// following ','. The labels themselves are ignored.
+        /// Collects six values by position, 0 to 5, from the text between each ':' and the
+        /// following ',' (or the end of the text for the last one). The labels themselves are
+        /// ignored.
         /// </summary>
         public override object? ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
@@ -152,13 +157,13 @@ namespace Sense.Algorithm.Comm
                     {
                         List<string> v = new List<string>();
                         v.Add(s.Substring(colon + 1, comma - colon - 1));
-                        // If fewer than seven colon-comma pairs are present, IndexOf returns -1
-                        // and Substring throws. The exception is caught, logged and passed on to
-                        // the base converter.
-                        while (v.Count < 7)
+                        // If fewer than six pairs are present, IndexOf or Substring throws. The
+                        // exception is caught, logged and passed on to the base converter.
+                        while (v.Count < 6)
                         {
                             colon = s.IndexOf(':', comma + 1);
                             comma = s.IndexOf(',', comma + 1);
+                            if (comma == -1) comma = s.Length;
                             v.Add(s.Substring(colon + 1, comma - colon - 1));
                         }
 

@@ -36,8 +36,8 @@ namespace Sense.Algorithm.Comm
         /// </summary>
         public override object? ConvertTo(ITypeDescriptorContext? context, CultureInfo? culture, object? value, Type destinationType)
         {
-            // Only string output for a DefectInfo is handled here. Every other request goes to
-            // ExpandableObjectConverter.
+            // String output for a DefectInfo is handled here, and a DefectInfo asked for as a
+            // DefectInfo is returned as it is. Every other request goes to ExpandableObjectConverter.
             if (destinationType == typeof(string) && value is DefectInfo)
             {
                 DefectInfo di = (DefectInfo)value;
@@ -52,7 +52,6 @@ namespace Sense.Algorithm.Comm
                         "缺陷名称:" + di.defectClass + "," +
                         "模板序号:" + di.modelChannel.ToString() + "," +
                         "缺陷对比:" + di.contrast.ToString() + "," +
-                        "灰度下限:" + di.thresholddown.ToString() + "," +
                         "静态阈值:" + di.threshold.ToString() + "," +
                         "灰度下限:" + di.thresholddown.ToString() + "," +
                         "灰度上限:" + di.thresholdup.ToString() + "," +
@@ -65,7 +64,8 @@ namespace Sense.Algorithm.Comm
                         "面积累加:" + di.areaAdd.ToString() + "," +
                         "数量最小面积:" + di.num1area.ToString() + "," +
                         "个数:" + di.num1.ToString() + "," +
-                        "缩进:" + di.erovalue1.ToString() + "通道1逻辑:" + di.logicType1.ToString() + "," +
+                        "缩进:" + di.erovalue1.ToString() + "," +
+                        "通道1逻辑:" + di.logicType1.ToString() + "," +
                         "通道1差异:" + di.logicvalue1.ToString() + "," +
                         "通道2逻辑:" + di.logicType2.ToString() + "," +
                         "通道2差异:" + di.logicvalue2.ToString() + "," +
@@ -90,7 +90,7 @@ namespace Sense.Algorithm.Comm
                         "缩进:" + di.erovalue2.ToString() + "," +
                         "连接:" + di.closevalue.ToString() + "," +
                         "断开:" + di.openvalue.ToString() + "," +
-                        "判断条件;" + di.Condition.ToString() + "," +
+                        "判断条件:" + di.Condition.ToString() + "," +
                         "圆满度启用:" + di.RoundnessEnable.ToString() + "," +
                         "圆满度下限:" + di.RoundnessDown.ToString() + "," +
                         "圆满度上限:" + di.RoundnessUp.ToString() + "," +
@@ -102,13 +102,13 @@ namespace Sense.Algorithm.Comm
                         "空洞数上限:" + di.HolenumUp.ToString() + "," +
                         "空洞面积启用:" + di.HoleAreaEnable.ToString() + "," +
                         "空洞面积下限:" + di.HoleAreaDown.ToString() + "," +
-                        "空洞面积上限" + di.HoleAreaUp.ToString() + "," +
+                        "空洞面积上限:" + di.HoleAreaUp.ToString() + "," +
                         "圆度启用:" + di.CircularityEnable.ToString() + "," +
                         "圆度下限:" + di.CircularityDown.ToString() + "," +
-                        "圆度上限" + di.CircularityUp.ToString() + "," +
+                        "圆度上限:" + di.CircularityUp.ToString() + "," +
                         "凸度启用:" + di.ConvextyEnable.ToString() + "," +
                         "凸度下限:" + di.ConvextyDown.ToString() + "," +
-                        "凸度上限" + di.ConvextyUp.ToString() + "," +
+                        "凸度上限:" + di.ConvextyUp.ToString() + "," +
                         "矩形度启用:" + di.RectangularityEnable.ToString() + "," +
                         "矩形度下限:" + di.RectangularityDown.ToString() + "," +
                         "矩形度上限:" + di.RectangularityUp.ToString() + "," +
@@ -127,6 +127,8 @@ namespace Sense.Algorithm.Comm
                         "灰度上限:" + di.NeiberThreUp.ToString() + "," +
                         "显示邻域:" + di.ShowNeiber.ToString();
             }
+            if (destinationType == typeof(DefectInfo) && value is DefectInfo)
+                return value;
 
             return base.ConvertTo(context, culture, value, destinationType);
         }
@@ -151,12 +153,14 @@ namespace Sense.Algorithm.Comm
                     {
                         List<string> v = new List<string>();
                         v.Add(s.Substring(colon + 1, comma - colon - 1));
-                        // Exactly 86 values are collected, indices 0 to 85. Each step looks for
-                        // the next colon and comma after the previous comma.
-                        while (v.Count < 86)
+                        // Exactly 81 values are collected, indices 0 to 80. Each step looks for
+                        // the next colon and comma after the previous comma; the last value ends
+                        // at the end of the text.
+                        while (v.Count < 81)
                         {
                             colon = s.IndexOf(':', comma + 1);
                             comma = s.IndexOf(',', comma + 1);
+                            if (comma == -1) comma = s.Length;
                             v.Add(s.Substring(colon + 1, comma - colon - 1));
                         }
 
@@ -177,77 +181,77 @@ namespace Sense.Algorithm.Comm
                         di.threshold = int.Parse(v[7]);
                         di.thresholddown = int.Parse(v[8]);
                         di.thresholdup = int.Parse(v[9]);
-                        di.area = double.Parse(v[15]);
-                        di.areaUp = double.Parse(v[16]);
-                        di.areaScalearea = int.Parse(v[17]);
-                        di.areaScale = double.Parse(v[18]);
-                        di.baseRegion = int.Parse(v[19]);
-                        di.areaAddarea = int.Parse(v[20]);
-                        di.areaAdd = double.Parse(v[21]);
-                        di.num1area = int.Parse(v[22]);
-                        di.num1 = int.Parse(v[23]);
-                        di.erovalue1 = int.Parse(v[24]);
-                        di.logicType1 = Enum.Parse<LogicType>(v[25]);
-                        di.logicType2 = Enum.Parse<LogicType>(v[27]);
-                        di.logicType3 = Enum.Parse<LogicType>(v[29]);
-                        di.logicType4 = Enum.Parse<LogicType>(v[31]);
-                        di.logicvalue1 = int.Parse(v[26]);
-                        di.logicvalue2 = int.Parse(v[28]);
-                        di.logicvalue3 = int.Parse(v[30]);
-                        di.logicvalue4 = int.Parse(v[32]);
-                        di.funenable = bool.Parse(v[33]);
-                        di.funtype = Enum.Parse<FunType>(v[34]);
-                        di.matrixwidth = int.Parse(v[35]);
-                        di.matrixheight = int.Parse(v[36]);
-                        di.threfun = int.Parse(v[37]);
-                        di.widthfun = double.Parse(v[38]);
-                        di.heightfun = double.Parse(v[39]);
-                        di.areafun = double.Parse(v[40]);
-                        di.areafunScalearea = int.Parse(v[41]);
-                        di.areafunScale = double.Parse(v[42]);
-                        di.areafunAddarea = int.Parse(v[43]);
-                        di.areafunAdd = double.Parse(v[44]);
-                        di.num2area = int.Parse(v[45]);
-                        di.num2 = int.Parse(v[46]);
-                        di.erovalue2 = int.Parse(v[47]);
-                        di.closevalue = double.Parse(v[48]);
-                        di.openvalue = double.Parse(v[49]);
-                        di.Condition = Enum.Parse<ConditionType>(v[50]);
-                        di.RoundnessEnable = bool.Parse(v[51]);
-                        di.RoundnessDown = double.Parse(v[52]);
-                        di.RoundnessUp = double.Parse(v[53]);
-                        di.CompactnessEnable = bool.Parse(v[54]);
-                        di.CompactnessDown = double.Parse(v[55]);
-                        di.CompactnessUp = double.Parse(v[56]);
-                        di.HolenumEnable = bool.Parse(v[57]);
-                        di.HolenumDown = double.Parse(v[58]);
-                        di.HolenumUp = double.Parse(v[59]);
-                        di.HoleAreaEnable = bool.Parse(v[60]);
-                        di.HoleAreaDown = double.Parse(v[61]);
-                        di.HoleAreaUp = double.Parse(v[62]);
-                        di.CircularityEnable = bool.Parse(v[63]);
-                        di.CircularityDown = double.Parse(v[64]);
-                        di.CircularityUp = double.Parse(v[65]);
-                        di.ConvextyEnable = bool.Parse(v[66]);
-                        di.ConvextyDown = double.Parse(v[67]);
-                        di.ConvextyUp = double.Parse(v[68]);
-                        di.RectangularityEnable = bool.Parse(v[69]);
-                        di.RectangularityDown = double.Parse(v[70]);
-                        di.RectangularityUp = double.Parse(v[71]);
-                        di.Rect2_len1Enable = bool.Parse(v[72]);
-                        di.Rect2_len1Down = double.Parse(v[73]);
-                        di.Rect2_len1Up = double.Parse(v[74]);
-                        di.Rect2_len2Enable = bool.Parse(v[75]);
-                        di.Rect2_len2Down = double.Parse(v[76]);
-                        di.Rect2_len2Up = double.Parse(v[77]);
-                        di.Rect2_rateEnable = bool.Parse(v[78]);
-                        di.Rect2_rateDown = double.Parse(v[79]);
-                        di.Rect2_rateUp = double.Parse(v[80]);
-                        di.NeiberEnabled = bool.Parse(v[81]);
-                        di.OffSetValue = double.Parse(v[82]);
-                        di.NeiberThreDown = int.Parse(v[83]);
-                        di.NeiberThreUp = int.Parse(v[84]);
-                        di.ShowNeiber = bool.Parse(v[85]);
+                        di.area = double.Parse(v[10]);
+                        di.areaUp = double.Parse(v[11]);
+                        di.areaScalearea = int.Parse(v[12]);
+                        di.areaScale = double.Parse(v[13]);
+                        di.baseRegion = int.Parse(v[14]);
+                        di.areaAddarea = int.Parse(v[15]);
+                        di.areaAdd = double.Parse(v[16]);
+                        di.num1area = int.Parse(v[17]);
+                        di.num1 = int.Parse(v[18]);
+                        di.erovalue1 = int.Parse(v[19]);
+                        di.logicType1 = Enum.Parse<LogicType>(v[20]);
+                        di.logicType2 = Enum.Parse<LogicType>(v[22]);
+                        di.logicType3 = Enum.Parse<LogicType>(v[24]);
+                        di.logicType4 = Enum.Parse<LogicType>(v[26]);
+                        di.logicvalue1 = int.Parse(v[21]);
+                        di.logicvalue2 = int.Parse(v[23]);
+                        di.logicvalue3 = int.Parse(v[25]);
+                        di.logicvalue4 = int.Parse(v[27]);
+                        di.funenable = bool.Parse(v[28]);
+                        di.funtype = Enum.Parse<FunType>(v[29]);
+                        di.matrixwidth = int.Parse(v[30]);
+                        di.matrixheight = int.Parse(v[31]);
+                        di.threfun = int.Parse(v[32]);
+                        di.widthfun = double.Parse(v[33]);
+                        di.heightfun = double.Parse(v[34]);
+                        di.areafun = double.Parse(v[35]);
+                        di.areafunScalearea = int.Parse(v[36]);
+                        di.areafunScale = double.Parse(v[37]);
+                        di.areafunAddarea = int.Parse(v[38]);
+                        di.areafunAdd = double.Parse(v[39]);
+                        di.num2area = int.Parse(v[40]);
+                        di.num2 = int.Parse(v[41]);
+                        di.erovalue2 = int.Parse(v[42]);
+                        di.closevalue = double.Parse(v[43]);
+                        di.openvalue = double.Parse(v[44]);
+                        di.Condition = Enum.Parse<ConditionType>(v[45]);
+                        di.RoundnessEnable = bool.Parse(v[46]);
+                        di.RoundnessDown = double.Parse(v[47]);
+                        di.RoundnessUp = double.Parse(v[48]);
+                        di.CompactnessEnable = bool.Parse(v[49]);
+                        di.CompactnessDown = double.Parse(v[50]);
+                        di.CompactnessUp = double.Parse(v[51]);
+                        di.HolenumEnable = bool.Parse(v[52]);
+                        di.HolenumDown = double.Parse(v[53]);
+                        di.HolenumUp = double.Parse(v[54]);
+                        di.HoleAreaEnable = bool.Parse(v[55]);
+                        di.HoleAreaDown = double.Parse(v[56]);
+                        di.HoleAreaUp = double.Parse(v[57]);
+                        di.CircularityEnable = bool.Parse(v[58]);
+                        di.CircularityDown = double.Parse(v[59]);
+                        di.CircularityUp = double.Parse(v[60]);
+                        di.ConvextyEnable = bool.Parse(v[61]);
+                        di.ConvextyDown = double.Parse(v[62]);
+                        di.ConvextyUp = double.Parse(v[63]);
+                        di.RectangularityEnable = bool.Parse(v[64]);
+                        di.RectangularityDown = double.Parse(v[65]);
+                        di.RectangularityUp = double.Parse(v[66]);
+                        di.Rect2_len1Enable = bool.Parse(v[67]);
+                        di.Rect2_len1Down = double.Parse(v[68]);
+                        di.Rect2_len1Up = double.Parse(v[69]);
+                        di.Rect2_len2Enable = bool.Parse(v[70]);
+                        di.Rect2_len2Down = double.Parse(v[71]);
+                        di.Rect2_len2Up = double.Parse(v[72]);
+                        di.Rect2_rateEnable = bool.Parse(v[73]);
+                        di.Rect2_rateDown = double.Parse(v[74]);
+                        di.Rect2_rateUp = double.Parse(v[75]);
+                        di.NeiberEnabled = bool.Parse(v[76]);
+                        di.OffSetValue = double.Parse(v[77]);
+                        di.NeiberThreDown = int.Parse(v[78]);
+                        di.NeiberThreUp = int.Parse(v[79]);
+                        di.ShowNeiber = bool.Parse(v[80]);
                         return di;
 
                     }

@@ -33,20 +33,23 @@ namespace Sense.Algorithm.Comm
 
 
         /// <summary>
-        /// Builds the one-line summary the property grid shows for a DynDefectInfo. Other values or
-        /// targets go to the base converter.
+        /// Builds the one-line summary the property grid shows for a DynDefectInfo, and returns a
+        /// DynDefectInfo asked for as a DynDefectInfo as it is. Other values or targets go to the
+        /// base converter.
         /// </summary>
         public override object ConvertTo(ITypeDescriptorContext? context, System.Globalization.CultureInfo? culture, object? value, Type? destinationType)
         {
             if (destinationType == typeof(string) && value is DynDefectInfo)
             {
                 DynDefectInfo str = (DynDefectInfo)value;
-                // This emits only eight "label:value" pairs, in a fixed order with "," between
+                // This emits only ten "label:value" pairs, in a fixed order with "," between
                 // them. The labels are display text only; ConvertFrom never reads them and locates
                 // values purely by position. Numbers and bools use the current culture's ToString,
                 // and defectClass is inserted unescaped.
-                return "序号:" + str.id.ToString() + ",启用:" + str.enabled.ToString() + ",区域序号:" + str.regionid.ToString() + ",缺陷类型:" + str.defectID.ToString() + ",缺陷名称:" + str.defectClass + ",模板序号:" + str.modelChannel.ToString() + ",面积下限:" + str.area.ToString() + ",面积上限:" + str.areaUp.ToString();
+                return "序号:" + str.id.ToString() + ",启用:" + str.enabled.ToString() + ",区域序号:" + str.regionid.ToString() + ",缺陷类型:" + str.defectID.ToString() + ",缺陷名称:" + str.defectClass + ",模板序号:" + str.modelChannel.ToString() + ",面积下限:" + str.area.ToString() + ",面积上限:" + str.areaUp.ToString() + ",个数:" + str.num1.ToString() + ",缩进:" + str.erovalue.ToString();
             }
+            if (destinationType == typeof(DynDefectInfo) && value is DynDefectInfo)
+                return value;
 
             // Anything other than a DynDefectInfo going to string, such as null or another type,
             // is handled by ExpandableObjectConverter.
@@ -56,9 +59,8 @@ namespace Sense.Algorithm.Comm
 
         /// <summary>
         /// Reads a DynDefectInfo back from "label:value,label:value,..." text. Each value is the
-        /// text between the next ':' and the next ','. Only id, enabled, defectID, defectClass,
-        /// modelChannel, area, areaUp, num1 and erovalue are stored on the result; every other
-        /// field is cut out only to keep the position count in step.
+        /// text between the next ':' and the next ',', or the end of the text for the last one.
+        /// The ten values ConvertTo writes are stored on the result, in the same order.
         /// </summary>
         public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
@@ -100,257 +102,18 @@ namespace Sense.Algorithm.Comm
                         string modelChannel = str.Substring(start1 + 1, start2 - start1 - 1);
                         start1 = str.IndexOf(':', start2 + 1);
                         start2 = str.IndexOf(',', start2 + 1);
-                        // field7 through field16 hold positions that are read and then discarded.
-                        string field7 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field8 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field9 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field10 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field11 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field12 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field13 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field14 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field15 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field16 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
                         string area = str.Substring(start1 + 1, start2 - start1 - 1);
                         start1 = str.IndexOf(':', start2 + 1);
                         start2 = str.IndexOf(',', start2 + 1);
                         string areaUp = str.Substring(start1 + 1, start2 - start1 - 1);
                         start1 = str.IndexOf(':', start2 + 1);
                         start2 = str.IndexOf(',', start2 + 1);
-                        string diaUp = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string useSmallMark = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string diaLow = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string diaOut = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string isWide = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string isLong = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        // num1 and erovalue, two lines below, are the last values copied onto the
-                        // result. Everything after them is consumed but not stored.
                         string num1 = str.Substring(start1 + 1, start2 - start1 - 1);
                         start1 = str.IndexOf(':', start2 + 1);
                         start2 = str.IndexOf(',', start2 + 1);
+                        // The last value has no ',' after it and ends at the end of the text.
+                        if (start2 == -1) start2 = str.Length;
                         string erovalue = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string infectST = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string infectPoint = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string drity = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string drityValue = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string disivideX = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string disivideY = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string communicated = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string despeckle = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorHsv = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorRed = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorH = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorG = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorS = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorB = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorV = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorCurtom = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string isOpening = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string isClosing = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string openingSize = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string closingSize = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string selecetShape = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string grayMedian = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string lineWidth = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string lineHeight = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string changeContrast = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string shiftThresold = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string changeMulti = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string changeDiv = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string sharpenSigma = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string saltPepperConditionsType = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string saltPepperDst = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string saltPepperkernal = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string grayThre = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string grayThreValue = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string colorThre = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string spaceLogicType = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        // field63 through field87 are positional placeholders only.
-                        string field63 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field64 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field65 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field66 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field67 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field68 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field69 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field70 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field71 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field72 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field73 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field74 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field75 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field76 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field77 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field78 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field79 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field80 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field81 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field82 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field83 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field84 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field85 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field86 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        // The final value also needs a ',' after it. When no later comma exists,
-                        // IndexOf returns -1, the length passed to Substring becomes negative, and
-                        // Substring throws ArgumentOutOfRangeException, which the catch below
-                        // handles.
-                        start1 = str.IndexOf(':', start2 + 1);
-                        start2 = str.IndexOf(',', start2 + 1);
-                        string field87 = str.Substring(start1 + 1, start2 - start1 - 1);
-                        // regionid is parsed positionally but never assigned, so the new object
-                        // keeps its default region number.
                         DynDefectInfo DynDefectInfoObj = new DynDefectInfo();
                         // int.Parse, bool.Parse and double.Parse use the current culture, the same
                         // as ConvertTo, so a decimal separator written under one culture may not
@@ -358,6 +121,7 @@ namespace Sense.Algorithm.Comm
                         // case.
                         DynDefectInfoObj.id = int.Parse(id);
                         DynDefectInfoObj.enabled = bool.Parse(enabled);
+                        DynDefectInfoObj.regionid = int.Parse(regionid);
                         DynDefectInfoObj.defectID = int.Parse(defectID);
                         DynDefectInfoObj.defectClass = defectName;
                         DynDefectInfoObj.modelChannel = int.Parse(modelChannel);
