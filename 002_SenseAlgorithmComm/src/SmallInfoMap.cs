@@ -251,6 +251,8 @@ namespace Sense.Algorithm.Comm
             }
             ReduceRegion?.Dispose();
             ReduceRegion = null;
+            ChipModel?.Dispose();
+            ChipModel = null;
         }
 
         /// <summary>
@@ -381,6 +383,7 @@ namespace Sense.Algorithm.Comm
                                 if (k == CurrProduct.GetPos((int)Pos).model_channel - 1)
                                 {
                                     small.IsRepeat = true;
+                                    ImgAdaptive.Dispose();
                                     break;
                                 }
                                 MatchRows[k] = MatchRow;
@@ -400,8 +403,9 @@ namespace Sense.Algorithm.Comm
                         if (AppCfg.Cfg.showMode)
                         {
                             // ModelContours is replaced in the constructor when the product folder
-                            // exists. Entries for contour files that are missing stay null.
-                            if (ModelContours[k] != null && CurrProduct.GetPos((int)Pos).LightModelEnables[k] && (int)MatchFound[k] == 1)
+                            // exists, and stays null when neither it nor the parameter file has
+                            // contours. Entries for contour files that are missing stay null.
+                            if (ModelContours != null && ModelContours[k] != null && CurrProduct.GetPos((int)Pos).LightModelEnables[k] && (int)MatchFound[k] == 1)
                             {
                                 HXLDCont MC = ModelContours[k];
                                 HHomMat2D ModelTrans = new HHomMat2D();
@@ -529,6 +533,7 @@ namespace Sense.Algorithm.Comm
                                                 MatchChipCols[m].Add(0);
                                                 MatchChipAngles[m].Add(0);
                                             }
+                                            chipRegionT.Dispose();
                                         }
                                     }
                                 }
@@ -626,22 +631,22 @@ namespace Sense.Algorithm.Comm
                                                 HHomMat2D _hChipTransMat2D1 = new HHomMat2D();
                                                 HHomMat2D _hChipTransMat2D2 = new HHomMat2D();
                                                 int chidx = region.ChipMatchIndex - 1;
+                                                // chidx is clamped to the chips 0..ChipCount-1.
+                                                chidx = chidx >= CurrProduct.GetPos((int)Pos).ChipCount ? CurrProduct.GetPos((int)Pos).ChipCount - 1 : chidx;
+                                                chidx = chidx < 0 ? 0 : chidx;
                                                 double chipModelRow = 0;
                                                 double chipModelCol = 0;
                                                 double chipModelAngle = 0;
                                                 // MatchChipRows[i] holds channel i's chip matches,
-                                                // none if it failed the guard. A row of exactly
-                                                // 0 is the marker for a failed or skipped chip
-                                                // match, and that case falls through to the
-                                                // whole-patch transform below.
-                                                if (region.ChipMacth && MatchChipRows[i][chidx] != 0)
+                                                // none if it failed the guard or chip matching did
+                                                // not run. A missing entry or a row of exactly 0 is
+                                                // the marker for a failed or skipped chip match, and
+                                                // that case falls through to the whole-patch
+                                                // transform below.
+                                                bool chipFound = region.ChipMacth && i < MatchChipRows.Count && chidx < MatchChipRows[i].Count && MatchChipRows[i][chidx] != 0;
+                                                if (chipFound)
                                                 {
 
-                                                    // chidx is clamped to the range 0..ChipCount, but
-                                                    // only after it has already been used to index
-                                                    // MatchChipRows just above.
-                                                    chidx = chidx >= CurrProduct.GetPos((int)Pos).ChipCount ? CurrProduct.GetPos((int)Pos).ChipCount : chidx;
-                                                    chidx = chidx < 0 ? 0 : chidx;
                                                     chipModelRow = CurrProduct.GetPos((int)Pos).MulChipRegions[transLst[i]][chidx].ModelRow;
                                                     chipModelCol = CurrProduct.GetPos((int)Pos).MulChipRegions[transLst[i]][chidx].ModelCol;
                                                     chipModelAngle = CurrProduct.GetPos((int)Pos).MulChipRegions[transLst[i]][chidx].ModelAngle;
@@ -668,13 +673,13 @@ namespace Sense.Algorithm.Comm
                                                     // as the angle of each box it reports.
                                                     chipAngleT = MatchAngle[i] + CurrProduct.GetPos((int)Pos).MulRegions[k][j].OffsetAngle / 1000 + AngleOffset[k] - CurrProduct.GetPos((int)Pos).RegionModelAngles[transLst[i]];
                                                 }
-                                                if (region.offsetDefect.enabled && region.offsetDefect.modelChannel - 1 == transLst[i])
+                                                if (region.offsetDefect.enabled && (CurrProduct.GetPos((int)Pos).mul_model_channel ? region.offsetDefect.modelChannel - 1 : 0) == transLst[i])
                                                 {
                                                     //执行偏移量检测
                                                     OffsetData _oftdata = new OffsetData(true, 0, 0);
                                                     HHomMat2D chiptransmat = new HHomMat2D();
                                                     chiptransmat = _hChipTransMat2D1;
-                                                    if (region.ChipMacth && MatchChipRows[i][chidx] != 0)
+                                                    if (chipFound)
                                                     {
                                                         HHomMat2D ModelTrans = new HHomMat2D();
                                                         ModelTrans.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).RegionModelRows[transLst[i]], CurrProduct.GetPos((int)Pos).RegionModelCols[transLst[i]],
@@ -729,9 +734,8 @@ namespace Sense.Algorithm.Comm
                                                 }
                                                 // Each channel's region is placed with its own
                                                 // transform and stored at index i. The checks below
-                                                // then index hregionTransLst by modelChannel-1, so
-                                                // they must use a channel that GetTransLst marked,
-                                                // otherwise they get null.
+                                                // then index hregionTransLst by modelChannel-1, the
+                                                // channels that GetTransLst marked for them.
                                                 hregionTrans = hMulRegions[k][j].AffineTransRegion(_hChipTransMat2D1, "nearest_neighbor");
                                                 hregionTransLst[i] = hregionTrans;
                                                 hRegionTranAngles[i] = chipAngleT;
@@ -746,7 +750,7 @@ namespace Sense.Algorithm.Comm
                                                 {
                                                     if (hregionTransLst[i] != null)
                                                     {
-                                                        small.RegionTrans[k].Add(hregionTransLst[i]);
+                                                        small.RegionTrans[k].Add(hregionTransLst[i].Clone());
                                                         break;
                                                     }
                                                 }
@@ -974,11 +978,11 @@ namespace Sense.Algorithm.Comm
                                                     {
                                                         imgCheck = SpaceImgs[psLinesInfo.imgchannel - 1][(int)psLinesInfo.imgSpace - 1];
                                                     }
-                                                    defectTrans = hregionTransLst[psLinesInfo.modelChannel - 1].Clone();
+                                                    defectTrans = hregionTransLst[CurrProduct.GetPos((int)Pos).mul_model_channel ? psLinesInfo.modelChannel - 1 : 0].Clone();
                                                     RegionInfo regionpre = CurrProduct.GetPos((int)Pos).MulRegions[k][j - 1];
                                                     LinesDetectInfo psLinesInfopre = regionpre.psLinesDefect;
                                                     defectTrans.AreaCenter(out HTuple c1t1Row, out HTuple c1t1Col);
-                                                    MulTransRegionMaps[0][psLinesInfopre.modelChannel - 1].AreaCenter(out HTuple c1t3Row, out HTuple c1t3Col);
+                                                    MulTransRegionMaps[0][CurrProduct.GetPos((int)Pos).mul_model_channel ? psLinesInfopre.modelChannel - 1 : 0].AreaCenter(out HTuple c1t3Row, out HTuple c1t3Col);
                                                     found = _TDefect.FindPsstSegLineDefect(imgCheck, psLinesInfo, c1t1Row.D, c1t1Col.D, c1t3Row.D, c1t3Col.D, out data);
                                                 }
                                                 else
@@ -993,6 +997,7 @@ namespace Sense.Algorithm.Comm
                                                     {
                                                         TransDefectData(data, defectTrans2);
                                                     }
+                                                    img?.Dispose();
                                                 }
                                                 AddDefectData(ref small, 7, new List<PreFlawInfo>(), defectTrans, k, j, ++regionid, psLinesInfo, data);
                                                 pspf = data.preFlawInfos;
@@ -1011,27 +1016,29 @@ namespace Sense.Algorithm.Comm
                                             {
 
                                                 DefectData codedata = new DefectData();
+                                                int ch = CurrProduct.GetPos((int)Pos).mul_model_channel ? offsetDetectInfo.modelChannel - 1 : 0;
                                                 if (AppCfg.Cfg.showMode)
                                                 {
-                                                    codedata.TransRegion = hregionTransLst[offsetDetectInfo.modelChannel - 1].Clone();
+                                                    codedata.TransRegion = hregionTransLst[ch].Clone();
                                                 }
                                                 // The offset result is read at the slot of its model
-                                                // channel, where it was stored.
-                                                if (!offsetDatas[offsetDetectInfo.modelChannel - 1].bRet)
+                                                // channel (slot 0 in single-model mode), where it was
+                                                // stored.
+                                                if (!offsetDatas[ch].bRet)
                                                 {
                                                     codedata.Found = true;
                                                     if (AppCfg.Cfg.showMode)
                                                     {
                                                         FlawInfo flawinfo = new FlawInfo();
-                                                        if (offsetDatas[offsetDetectInfo.modelChannel - 1].chipMatched)
+                                                        if (offsetDatas[ch].chipMatched)
                                                         {
-                                                            flawinfo.desc = "芯片偏移 偏移距离：" + offsetDatas[offsetDetectInfo.modelChannel - 1].Dist.ToString("f2") + "偏移角度：" + offsetDatas[offsetDetectInfo.modelChannel - 1].Angle.ToString("f2");
+                                                            flawinfo.desc = "芯片偏移 偏移距离：" + offsetDatas[ch].Dist.ToString("f2") + "偏移角度：" + offsetDatas[ch].Angle.ToString("f2");
                                                         }
                                                         else
                                                         {
                                                             flawinfo.desc = "芯片偏移 未开启芯片定位或芯片匹配失败";
                                                         }
-                                                        flawinfo.hRegion = hregionTransLst[offsetDetectInfo.modelChannel - 1].Clone();
+                                                        flawinfo.hRegion = hregionTransLst[ch].Clone();
                                                         flawinfo.imgChannel = region.offsetDefect.imgchannel;
                                                         codedata.flawInfos.Add(flawinfo);
                                                         codedata.DefectRegion = flawinfo.hRegion.Union1();
@@ -1045,7 +1052,7 @@ namespace Sense.Algorithm.Comm
                                                 // A failure caused by no chip match is reported
                                                 // under noMatchId with its class name. All other
                                                 // fields are copied from the offset settings.
-                                                if (!offsetDatas[offsetDetectInfo.modelChannel - 1].bRet && !offsetDatas[offsetDetectInfo.modelChannel - 1].chipMatched)
+                                                if (!offsetDatas[ch].bRet && !offsetDatas[ch].chipMatched)
                                                 {
                                                     defbase = new DefectBaseInfo()
                                                     {
@@ -1061,7 +1068,7 @@ namespace Sense.Algorithm.Comm
                                                         bScale = offsetDetectInfo.bScale
                                                     };
                                                 }
-                                                AddDefectData(ref small, 8, new List<PreFlawInfo>(), hregionTransLst[offsetDetectInfo.modelChannel - 1],
+                                                AddDefectData(ref small, 8, new List<PreFlawInfo>(), hregionTransLst[ch],
                                                     k, j, ++regionid, defbase, codedata);
 
                                             }
@@ -1279,6 +1286,9 @@ namespace Sense.Algorithm.Comm
                     }
                     catch (Exception ex)
                     {
+                        // A patch whose checks fail is marked as one whose fine match failed, so
+                        // it is not reported as checked.
+                        small.IsRepeat = true;
                         Console.WriteLine(ex.ToString());
                         AppLog.Error(ex.ToString());
                     }
@@ -1347,10 +1357,10 @@ namespace Sense.Algorithm.Comm
             {
                 ch = 0;
             }
-            // Merge mode needs at least the four space images at indexes 1 to 3, but the test only
-            // checks that there are more than one.
+            // Merge mode blends the space images at indexes 1 to 3; a channel with fewer takes the
+            // plain path below.
             if (defect.isMerge
-                && SpaceImgs.Count >= defect.imgchannel - 1 && SpaceImgs[defect.imgchannel - 1].Count > 1)
+                && SpaceImgs.Count >= defect.imgchannel && SpaceImgs[defect.imgchannel - 1].Count > 3)
             {
                 // The region is moved so that its bounding box starts at the origin, which matches
                 // the cropped merged image. The returned transform is used later to map results
@@ -1413,7 +1423,7 @@ namespace Sense.Algorithm.Comm
                 ch = 0;
             }
             if (defect.isMerge
-                && SpaceImgs.Count >= defect.imgchannel - 1 && SpaceImgs[defect.imgchannel - 1].Count > 1)
+                && SpaceImgs.Count >= defect.imgchannel && SpaceImgs[defect.imgchannel - 1].Count > 3)
             {
                 RegionTransMap[ch].SmallestRectangle1(out int r1, out int c1, out int r2, out int c2);
 
@@ -1473,7 +1483,7 @@ namespace Sense.Algorithm.Comm
                 ch = 0;
             }
             if (defect.isMerge
-                && SpaceImgs.Count >= defect.imgchannel - 1 && SpaceImgs[defect.imgchannel - 1].Count > 1)
+                && SpaceImgs.Count >= defect.imgchannel && SpaceImgs[defect.imgchannel - 1].Count > 3)
             {
                 RegionTransMap[ch].SmallestRectangle1(out int r1, out int c1, out int r2, out int c2);
 
@@ -1638,9 +1648,9 @@ namespace Sense.Algorithm.Comm
 
         /// <summary>
         /// Builds one slot per channel, holding either that channel's index, meaning its region
-        /// must be transformed, or -1, meaning skip it. Only the lines, pseudo-line and AI checks
-        /// mark channels here. If none of them is enabled, channel 0 is used so the region is still
-        /// placed once. A region that is not enabled gets a list that is all -1.
+        /// must be transformed, or -1, meaning skip it. Every check that reads a placed region
+        /// marks the channel it uses. If none of them is enabled, channel 0 is used so the region
+        /// is still placed once. A region that is not enabled gets a list that is all -1.
         /// </summary>
         private List<int> GetTransLst(RegionInfo region)
         {
@@ -1666,6 +1676,14 @@ namespace Sense.Algorithm.Comm
                 if (region.AiDefect.enabled && !transLst.Contains(region.AiDefect.modelChannel - 1))
                 {
                     transLst[region.AiDefect.modelChannel - 1] = region.AiDefect.modelChannel - 1;
+                }
+                foreach (DefectBaseInfo check in new DefectBaseInfo[] { region.HeiDianDefect, region.HeiXianDefect, region.offsetDefect, region.HeiDianDefect1, region.HeiXianDefect1 })
+                {
+                    int ch = CurrProduct.GetPos((int)Pos).mul_model_channel ? check.modelChannel - 1 : 0;
+                    if (check.enabled || check is DynDefectInfo { funenable: true })
+                    {
+                        transLst[ch] = ch;
+                    }
                 }
 
                 // True as soon as any slot is set. With ChannelCount 3 and only the AI check on

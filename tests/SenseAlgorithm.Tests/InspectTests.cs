@@ -195,16 +195,24 @@ namespace SenseAlgorithm.Tests
 
         /// <summary>
         /// Checks whose settings name channel 2: the defects of the clean and the spotted patch.
-        /// chip: chip regions on channel 2 only; region 2 is placed by its chip there (its AI
-        /// check on channel 2 has it placed on channel 2). offset: region 1's offset check (image
+        /// chip: chip regions on channel 2 only; region 1 asks for chip 1 on channel 1, which has
+        /// none, and is placed by the patch; region 2 is placed by its chip on channel 2 (its AI
+        /// check on channel 2 has it placed there). offset: region 1's offset check (image
         /// channel 2, model channel 1, no chip match) reports noMatchId 9 on both patches. wire:
         /// region 1's wire check (image channel 2, model channel 1; on a grey image it finds
         /// nothing) leaves the patch's later checks running: the spot in region 2 is reported.
+        /// offset2: the same offset check on model channel 2 in single-model mode reads slot 0.
+        /// unmarked: multi-model; region 1's offset check is on model channel 2, region 2's spot
+        /// check on channel 1 beside an AI check on channel 2: both channels' regions are placed.
+        /// contours: show mode with no Pos folder and no contours, and no regions: nothing is found.
         /// </summary>
         [Theory]
         [InlineData("chip", new int[0], new[] { 5, 2 })]
         [InlineData("offset", new[] { 9 }, new[] { 5, 9, 2 })]
+        [InlineData("offset2", new[] { 9 }, new[] { 5, 9, 2 })]
+        [InlineData("unmarked", new[] { 9 }, new[] { 5, 9, 2 })]
         [InlineData("wire", new int[0], new[] { 5, 2 })]
+        [InlineData("contours", new int[0], new int[0])]
         public void ChecksReadTheChannelSlotsOfTheirSettings(string check, int[] clean, int[] ng)
         {
             if (check == "wire") File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "linedefect", "wire.gmc"), Id + "/Pos1/color.gmc");
@@ -220,13 +228,27 @@ namespace SenseAlgorithm.Tests
                     pos.MulChipRegions = [[], [new ChipRegionInfo { ModelRow = 19.5, ModelCol = 19.5 }]];
                     paramFile.ChipRegions[1] = [[], [new HRegion(0, 0, 39, 39)]];
                     paramFile.ChipModels[1] = [[], [model]];
+                    (first.ChipMacth, first.ChipMatchIndex) = (true, 1);
                     (second.ChipMacth, second.ChipMatchIndex, second.HeiDianDefect.modelChannel) = (true, 1, 2);
                     second.AiDefect = new AiDetectInfo { enabled = true, modelChannel = 2 };
                 }
-                else if (check == "offset")
-                    first.offsetDefect = new OffsetDetectInfo { enabled = true, imgchannel = 2, noMatchId = 9 };
-                else
+                else if (check.StartsWith("offset") || check == "unmarked")
+                    first.offsetDefect = new OffsetDetectInfo { enabled = true, imgchannel = 2, modelChannel = check == "offset" ? 1 : 2, noMatchId = 9 };
+                else if (check == "wire")
                     first.LinesDefect = new LinesDetectInfo { enabled = true, imgchannel = 2 };
+                else
+                {
+                    Directory.Delete(Id + "/Pos1", true);
+                    AppCfg.Cfg.showMode = true;
+                    pos.MulRegions[0].Clear();
+                    paramFile.Regions[1][0].Clear();
+                }
+                if (check == "unmarked")
+                {
+                    pos.mul_model_channel = true;
+                    (pos.RegionModelRows, pos.RegionModelCols, pos.RegionModelAngles) = ([19.5, 19.5], [19.5, 19.5], [0, 0]);
+                    second.AiDefect = new AiDetectInfo { enabled = true, modelChannel = 2 };
+                }
             });
             map.ProcSmall();
             Assert.Equal(clean, map.SmallInfos[0].DefectIDs);
