@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Sense.Algorithm.Comm
 {
     /// <summary>
-    /// Shape-model search settings. angleStart and angleEnd are degrees, and angleEnd is used as
-    /// the extent of the search from angleStart. minScore is a percentage. imgspace is the colour
+    /// Shape-model search settings. angleStart and angleEnd are degrees; the search turns the model
+    /// from angleStart to angleEnd. minScore is a percentage. imgspace is the colour
     /// space searched; chipspace lists the spaces used for chip matching.
     /// </summary>
     public class MatchInfo

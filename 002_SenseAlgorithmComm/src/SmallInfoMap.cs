@@ -253,6 +253,8 @@ namespace Sense.Algorithm.Comm
             ReduceRegion = null;
             ChipModel?.Dispose();
             ChipModel = null;
+            MLPhandle?.Dispose();
+            MLPhandle = null;
         }
 
         /// <summary>
@@ -355,7 +357,7 @@ namespace Sense.Algorithm.Comm
                             }
                             else
                             {
-                                ImgAdaptive.FindShapeModel(hModels[k], new HTuple(MI.angleStart).TupleRad(), new HTuple(MI.angleEnd).TupleRad(),
+                                ImgAdaptive.FindShapeModel(hModels[k], new HTuple(MI.angleStart).TupleRad(), new HTuple(MI.angleEnd - MI.angleStart).TupleRad(),
                                     MI.minScore / 100.0, 1, MI.overLap, "least_squares_very_high", MI.numLevels, MI.greediness, out matchrows, out matchcols, out matchangles, out matchscores);
 
                             }
@@ -487,7 +489,7 @@ namespace Sense.Algorithm.Comm
                                                         ImgAdaptive = SpaceImgs[m][(int)MI.imgspace - 1].ReduceDomain(chipRegionT);
                                                     }
                                                 }
-                                                ImgAdaptive.FindShapeModel(hChipModels[m][j], new HTuple(MI.angleStart).TupleRad(), new HTuple(MI.angleEnd).TupleRad(),
+                                                ImgAdaptive.FindShapeModel(hChipModels[m][j], new HTuple(MI.angleStart).TupleRad(), new HTuple(MI.angleEnd - MI.angleStart).TupleRad(),
                                                     MI.minScore / 100.0, 1, MI.overLap, "least_squares_very_high", MI.numLevels, MI.greediness, out matchrows, out matchcols, out matchangles, out matchscores);
                                                 if (matchrows.TupleLength() > 0)
                                                 {

@@ -45,6 +45,8 @@ namespace HalconDotNet
             inputs = ni; hidden = nh; outputs = no; w1 = a; w2 = b;
         }
 
+        public void Dispose() { }
+
         public HClassMlp Clone()
         {
             return new HClassMlp
