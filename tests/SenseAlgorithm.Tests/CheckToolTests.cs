@@ -56,14 +56,14 @@ namespace SenseAlgorithm.Tests
             finally { h.Free(); }
         }
 
-        // The model is the untouched standard's top-left corner, 101 x 101 around (100, 100), saved as
-        // a .shm (grey BMP) and read back. The anchors are three discs: the base (300, 300) and one
+        // The model is the untouched standard's top-left corner, 101 x 101 around (100, 100) (or, with
+        // crop 200, a plain dark patch found nowhere), saved as a .shm (grey BMP) and read back. The anchors are three discs: the base (300, 300) and one
         // step to the right and one down (or, when diagonal, one blob last both by row and column).
-        private static CheckTool Taught(int step, bool diagonal = false)
+        private static CheckTool Taught(int step, bool diagonal = false, int at = 50)
         {
             var std = Standard(0, 0);
             var crop = new byte[101 * 101];
-            for (int r = 0; r < 101; r++) Array.Copy(std, (50 + r) * Size + 50, crop, r * 101, 101);
+            for (int r = 0; r < 101; r++) Array.Copy(std, (at + r) * Size + at, crop, r * 101, 101);
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".shm");
             var model = new HShapeModel();
             try
@@ -84,7 +84,7 @@ namespace SenseAlgorithm.Tests
         private static bool CheckLaserPoint(CheckTool tool, byte[] image, out List<double> dis)
         {
             try { return tool.CheckLaserPoint(image, 1, Size, Size, out dis); }
-            finally { File.Delete("D:\\point.bmp"); }
+            finally { if (File.Exists("D:\\point.bmp")) File.Delete("D:\\point.bmp"); }
         }
 
         [Theory]
@@ -99,10 +99,17 @@ namespace SenseAlgorithm.Tests
             Assert.All(dis, d => Assert.InRange(d, square - 1, square + 1));
         }
 
-        [Fact]
-        public void CheckLaserPointMeasuresTheMarksFromTheMovedGrid()
+        // The same with the debug picture's path taken by a folder, so that writing it fails.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CheckLaserPointMeasuresTheMarksFromTheMovedGrid(bool unwritable)
         {
-            bool ok = CheckLaserPoint(Taught(120), Standard(12, -20, Marks), out List<double> dis);
+            if (unwritable) Directory.CreateDirectory("D:\\point.bmp");
+            bool ok;
+            List<double> dis;
+            try { ok = CheckLaserPoint(Taught(120), Standard(12, -20, Marks), out dis); }
+            finally { if (unwritable) Directory.Delete("D:\\point.bmp"); }
 
             Assert.True(ok);
             Assert.Equal(4, dis.Count);
@@ -118,15 +125,16 @@ namespace SenseAlgorithm.Tests
         }
 
         // A grid of 5 px steps reaches only 25 px around the base: the far marks lie past 200 px.
-        // With three marks nothing is matched. Diagonal anchors leave no base anchor, and the
-        // exception fails the check.
+        // With three marks nothing is matched, nor with a model found nowhere. Diagonal anchors
+        // leave no base anchor, and the exception fails the check.
         [Theory]
         [InlineData(10, 4, false, 4)]
         [InlineData(120, 3, false, 0)]
+        [InlineData(120, 4, false, 0, 200)]
         [InlineData(120, 4, true, 0)]
-        public void CheckLaserPointFails(int step, int marks, bool diagonal, int distances)
+        public void CheckLaserPointFails(int step, int marks, bool diagonal, int distances, int at = 50)
         {
-            bool ok = CheckLaserPoint(Taught(step, diagonal), Standard(0, 0, Marks[..marks]), out List<double> dis);
+            bool ok = CheckLaserPoint(Taught(step, diagonal, at), Standard(0, 0, Marks[..marks]), out List<double> dis);
 
             Assert.False(ok);
             Assert.Equal(distances, dis.Count);

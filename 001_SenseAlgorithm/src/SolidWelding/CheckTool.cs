@@ -20,8 +20,8 @@ namespace Sense.Algorithm.SolidWelding
         private double modelCol;
         /// <summary>
         /// Stores clones of the model and region, so callers may dispose their own copies
-        /// afterwards. If either argument is null the previous model and region stay in place, yet
-        /// the reference point is still overwritten and the method still returns true.
+        /// afterwards. If either argument is null the previous model, region and reference point
+        /// stay in place and the method returns false.
         /// </summary>
         public bool init(HShapeModel model, HRegion pointRegion, double row, double col)
         {
@@ -32,13 +32,14 @@ namespace Sense.Algorithm.SolidWelding
                 laserModel = model.Clone();
                 laserPoint?.Dispose();
                 laserPoint = pointRegion.Clone();
+                this.modelRow = row;
+                this.modelCol = col;
             }
             else
             {
+                result = false;
                 AppLog.Info("激光标准片模型或区域有误");
             }
-            this.modelRow = row;
-            this.modelCol = col;
             return result;
         }
         /// <summary>
@@ -182,6 +183,7 @@ namespace Sense.Algorithm.SolidWelding
             finally
             {
                 newcamParamH.Free();
+                hImgDraw?.Dispose();
                 hImage?.Dispose();
                 hRegionThd?.Dispose();
                 BlobRegion?.Dispose();
@@ -325,10 +327,12 @@ namespace Sense.Algorithm.SolidWelding
                             HRegion reg2 = regionTile.Clone();
                             for (int i = 0; i < 5; i++)
                             {
-                                // Each pass reassigns reg1 and reg2 without disposing the previous
-                                // region.
+                                // Each pass disposes the region it moves on from.
+                                HRegion prev1 = reg1, prev2 = reg2;
                                 reg1 = affine1.AffineTransRegion(reg1, "nearest_neighbor");
                                 reg2 = affine1Invert.AffineTransRegion(reg2, "nearest_neighbor");
+                                prev1.Dispose();
+                                prev2.Dispose();
                                 regionTmp?.Dispose();
                                 regionTmp = Region.ConcatObj(reg1);
                                 Region?.Dispose();
@@ -343,8 +347,11 @@ namespace Sense.Algorithm.SolidWelding
                             reg2 = regOrigin.Clone();
                             for (int i = 0; i < 5; i++)
                             {
+                                HRegion prev1 = reg1, prev2 = reg2;
                                 reg1 = affine2Invert.AffineTransRegion(reg1, "nearest_neighbor");
                                 reg2 = affine2.AffineTransRegion(reg2, "nearest_neighbor");
+                                prev1.Dispose();
+                                prev2.Dispose();
                                 regionTmp?.Dispose();
                                 regionTmp = Region.ConcatObj(reg1);
                                 Region?.Dispose();
@@ -354,11 +361,24 @@ namespace Sense.Algorithm.SolidWelding
                             reg2?.Dispose();
                             regOrigin?.Dispose();
                             regOrigin = Region.Union1();
+                            Region.Dispose();
+                            regionTmp.Dispose();
+                            regionTile.Dispose();
                             #endregion
                             #region 填充
                             HImage imgUnited = hImgDraw.Rgb1ToGray();
                             HImage imgLaser = imgUnited.PaintRegion(regOrigin, new HTuple(255), "fill");
-                            imgLaser.WriteImage("bmp", 0, "D:\\point.bmp");
+                            try
+                            {
+                                imgLaser.WriteImage("bmp", 0, "D:\\point.bmp");
+                            }
+                            catch (Exception e)
+                            {
+                                // The picture is only a record; a failed write does not stop the check.
+                                AppLog.Info(e.ToString());
+                            }
+                            imgLaser.Dispose();
+                            imgUnited.Dispose();
                             #endregion
                             // The distance from the grid to each of the four bright blob centres
                             // is measured. Any distance above 200 pixels fails the check.
@@ -375,6 +395,11 @@ namespace Sense.Algorithm.SolidWelding
                         }
                         regionAffine?.Dispose();
                     }
+                    else
+                    {
+                        result = false;
+                        AppLog.Info("激光标准片模板匹配失败");
+                    }
                 }
                 else
                 {
@@ -390,6 +415,7 @@ namespace Sense.Algorithm.SolidWelding
             finally
             {
                 newcamParamH.Free();
+                hImgDraw?.Dispose();
                 hImage?.Dispose();
                 hRegionThd?.Dispose();
                 hRegionOpening?.Dispose();
