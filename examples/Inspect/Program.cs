@@ -17,7 +17,7 @@ namespace Inspect
     {
         public static int Main()
         {
-            // AppCfg reads appconfig.xml and <id>/product.xml relative to the working directory.
+            // appconfig.xml and the Pos folders are read relative to the working directory.
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             if (!AppCfg.Instance.ReadCfg(out string msg, offline: true) || AppCfg.Cfg.CurrProduct == null)
             {

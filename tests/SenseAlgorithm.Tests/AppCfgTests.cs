@@ -8,8 +8,8 @@ using Xunit;
 namespace SenseAlgorithm.Tests
 {
     /// <summary>
-    /// AppCfg's four jobs, as the program calls them. AppCfg reads appconfig.xml and
-    /// &lt;id&gt;/product.xml relative to the working directory and scans the base directory, so each
+    /// AppCfg's four jobs, as the program calls them. AppCfg reads appconfig.xml relative to the
+    /// working directory and the products' &lt;id&gt;/product.xml in the base directory, so each
     /// test works in the test's base directory (working directory set there) and removes what it
     /// made; the platform stand-in's folder is a temporary directory named by SENSE_PLATFORM_DIR.
     /// </summary>
