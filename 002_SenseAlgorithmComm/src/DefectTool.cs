@@ -1991,16 +1991,16 @@ namespace Sense.Algorithm.Comm
                                 // The first one that holds keeps the region, and if none holds the
                                 // result of the last evaluated check decides. imageSpace is a
                                 // 1-based index into spaceImages.
-                                if (Flag)
-                                    for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
+                                bool kept = Flag;
+                                for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
+                                {
+                                    if (kept && defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
                                     {
-                                        if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
-                                        {
-                                            Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
-                                            if (Flag)
-                                                break;
-                                        }
+                                        Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
+                                        if (Flag)
+                                            break;
                                     }
+                                }
                                 if (Flag)
                                 {
                                     fullResult = fullResult.TupleConcat(i);
@@ -2297,16 +2297,16 @@ namespace Sense.Algorithm.Comm
                                             break;
                                     }
                                 }
-                                if (Flag)
-                                    for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
+                                bool kept = Flag;
+                                for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
+                                {
+                                    if (kept && defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
                                     {
-                                        if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
-                                        {
-                                            Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
-                                            if (Flag)
-                                                break;
-                                        }
+                                        Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
+                                        if (Flag)
+                                            break;
                                     }
+                                }
                                 if (Flag)
                                 {
                                     fullResult = fullResult.TupleConcat(i);
@@ -2687,16 +2687,16 @@ namespace Sense.Algorithm.Comm
                                             break;
                                     }
                                 }
-                                if (Flag)
-                                    for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
+                                bool kept = Flag;
+                                for (int temp = 0; temp < defect.SpaceLogics.Count; temp++)
+                                {
+                                    if (kept && defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
                                     {
-                                        if (defect.SpaceLogics[temp].logicType > 0 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[temp].imageSpace)
-                                        {
-                                            Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
-                                            if (Flag)
-                                                break;
-                                        }
+                                        Flag = IsSpaceDefect(extractedRegion, regionTrans, defect.SpaceLogics[temp], spaceImages[((int)defect.SpaceLogics[temp].imageSpace) - 1]);
+                                        if (Flag)
+                                            break;
                                     }
+                                }
                                 if (Flag)
                                 {
                                     fullResult = fullResult.TupleConcat(i);
